@@ -197,7 +197,7 @@ namespace PepsimanSurvivor
 
         // builds the host object, clones it into a prefab and registers it
         // as an effect
-        internal static GameObject Make(string name, string id, float scale, float delayScale)
+        internal static GameObject Make(string name, string id, float scale = 1f, float delayScale = 1f)
         {
             GameObject host = new GameObject(name);
             var effect = host.AddComponent<EffectComponent>();

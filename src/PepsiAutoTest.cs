@@ -43,7 +43,7 @@ namespace PepsimanSurvivor
             Log.Info("[autotest] waiting for the title screen");
             float t0 = Time.realtimeSinceStartup;
             // Both the console and the main menu must exist before "host 0" can be submitted.
-            while (Console.instance == null || MainMenu.MainMenuController.instance == null)
+            while (Console.instance == null || RoR2.UI.MainMenu.MainMenuController.instance == null)
                 yield return new WaitForSecondsRealtime(1.0f);
             yield return new WaitForSecondsRealtime(6.0f);
             Log.Info($"[autotest] title screen after {Time.realtimeSinceStartup - t0:F0} s, hosting");

@@ -2,6 +2,7 @@ using KinematicCharacterController;
 using R2API;
 using RoR2;
 using RoR2BepInExPack.GameAssetPathsBetter;
+using EntityStates;
 using System.Linq;
 using UnityEngine;
 
