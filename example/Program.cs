@@ -1,6 +1,5 @@
 // The host's part: boots the stand-in game for a game folder (plugins under <game>/BepInEx/plugins/) and feeds stdin lines to its console.
 using System;
-using System.IO;
 
 namespace Example
 {
@@ -13,7 +12,6 @@ namespace Example
                 Console.Error.WriteLine("usage: example <game folder>   (commands on stdin, one a line; quit or end of input stops)");
                 return 2;
             }
-            Directory.CreateDirectory(args[0]);
             RoR2.GameHost.Boot(args[0]);
             string line;
             while (!RoR2.GameHost.quitRequested && (line = Console.In.ReadLine()) != null)

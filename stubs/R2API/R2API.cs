@@ -1,7 +1,5 @@
 // Stand-in for R2API: PrefabAPI, LanguageAPI and RecalculateStatsAPI.
-using System;
 using System.Collections.Generic;
-using BepInEx.Logging;
 using UnityEngine;
 
 namespace R2API
@@ -14,7 +12,6 @@ namespace R2API
 
         public static GameObject InstantiateClone(this GameObject g, string nameToSet, bool registerNetwork = true)
         {
-            if (g is null) throw new ArgumentNullException(nameof(g));
             var clone = Stubs.Engine.ClonePrefab(g);
             clone.name = nameToSet;
             if (registerNetwork) NetworkedPrefabs.Add(clone);
@@ -31,7 +28,6 @@ namespace R2API
     public static class RecalculateStatsAPI
     {
         public const string PluginGUID = "com.bepis.r2api.recalculatestats";
-        static readonly ManualLogSource log = new ManualLogSource("R2API.RecalculateStats");
 
         public delegate void StatHookEventHandler(RoR2.CharacterBody sender, StatHookEventArgs args);
         public static event StatHookEventHandler GetStatCoefficients;
@@ -42,20 +38,14 @@ namespace R2API
             public float baseMoveSpeedAdd, moveSpeedMultAdd, moveSpeedReductionMultAdd;
             public float baseJumpPowerAdd, jumpPowerMultAdd;
             public float baseDamageAdd, damageMultAdd, baseAttackSpeedAdd, attackSpeedMultAdd;
-            public float critAdd, armorAdd, cooldownMultAdd;
+            public float critAdd, armorAdd;
         }
 
-        // Raises the event for the body; every handler adds into the same args. A throwing handler is logged and skipped.
+        // Raises the event for the body; every handler adds into the same args.
         public static StatHookEventArgs Collect(RoR2.CharacterBody body)
         {
             var args = new StatHookEventArgs();
-            var handlers = GetStatCoefficients;
-            if (handlers == null) return args;
-            foreach (StatHookEventHandler h in handlers.GetInvocationList())
-            {
-                try { h(body, args); }
-                catch (Exception e) { log.LogError($"Exception thrown by {h.Method.DeclaringType?.FullName}.{h.Method.Name}: {e}"); }
-            }
+            GetStatCoefficients?.Invoke(body, args);
             return args;
         }
     }

@@ -1,5 +1,4 @@
 // Stand-in for the game's own assets: Commando body and display, monster bodies, the grenade, HGStandard, five effect prefabs; served by Addressables and loaded as the game's own content pack.
-using System.Collections.Generic;
 using EntityStates;
 using KinematicCharacterController;
 using RoR2.ContentManagement;
@@ -14,96 +13,66 @@ namespace RoR2
 {
     public static class GameAssets
     {
-        public const string HGStandardName = "Hopoo Games/Deferred/Standard";
-        public static Shader HGStandard;
-        public static GameObject CommandoBody, CommandoDisplay, CommandoGrenadeProjectile, CommandoGrenadeGhost;
-        public static GameObject LemurianBody, GolemBody, TitanBody;
-        public static GameObject LoaderGroundSlam, HuntressBlinkEffect, MageIceExplosion, OmniExplosionVFXRoboBallBossDeath, ExplosionGolem;
+        static Shader HGStandard;
+        static readonly Color Skin = new Color(0.6f, 0.55f, 0.5f);
         // The game's own content, loaded first at boot.
         public static readonly ContentPack BaseContent = new ContentPack { identifier = "RoR2.BaseContent" };
-        static bool built;
 
         public static void Build()
         {
-            if (built) return;
-            built = true;
-            bool was = Stubs.Engine.BuildingAssets;
             Stubs.Engine.BuildingAssets = true;
-            try { BuildAll(); }
-            finally { Stubs.Engine.BuildingAssets = was; }
-
-            Addressables.Register(RoR2_Base_Shaders.HGStandard_shader, HGStandard);
-            Addressables.Register(RoR2_Base_Commando.CommandoBody_prefab, CommandoBody);
-            Addressables.Register(RoR2_Base_Commando.CommandoDisplay_prefab, CommandoDisplay);
-            Addressables.Register(RoR2_Base_Commando.CommandoGrenadeProjectile_prefab, CommandoGrenadeProjectile);
-            Addressables.Register(RoR2_Base_Loader.LoaderGroundSlam_prefab, LoaderGroundSlam);
-            Addressables.Register(RoR2_Base_Huntress.HuntressBlinkEffect_prefab, HuntressBlinkEffect);
-            Addressables.Register(RoR2_Base_Mage.MageIceExplosion_prefab, MageIceExplosion);
-            Addressables.Register(RoR2_Base_RoboBallBoss.OmniExplosionVFXRoboBallBossDeath_prefab, OmniExplosionVFXRoboBallBossDeath);
-            Addressables.Register(RoR2_Base_Golem.ExplosionGolem_prefab, ExplosionGolem);
-        }
-
-        static void BuildAll()
-        {
-            HGStandard = Shader.Register(HGStandardName);
             var pack = BaseContent;
+            HGStandard = Shader.Register("Hopoo Games/Deferred/Standard");
+            Addressables.Register(RoR2_Base_Shaders.HGStandard_shader, HGStandard);
 
-            LoaderGroundSlam = Effect("LoaderGroundSlam", 1.5f);
-            HuntressBlinkEffect = Effect("HuntressBlinkEffect", 1f);
-            MageIceExplosion = Effect("MageIceExplosion", 2f);
-            OmniExplosionVFXRoboBallBossDeath = Effect("OmniExplosionVFXRoboBallBossDeath", 3f);
-            ExplosionGolem = Effect("ExplosionGolem", 2f);
-            foreach (var e in new[] { LoaderGroundSlam, HuntressBlinkEffect, MageIceExplosion, OmniExplosionVFXRoboBallBossDeath, ExplosionGolem })
-                pack.effectDefs.Add(new EffectDef(e));
+            (string key, float duration)[] effects = { (RoR2_Base_Loader.LoaderGroundSlam_prefab, 1.5f), (RoR2_Base_Huntress.HuntressBlinkEffect_prefab, 1f),
+                (RoR2_Base_Mage.MageIceExplosion_prefab, 2f), (RoR2_Base_RoboBallBoss.OmniExplosionVFXRoboBallBossDeath_prefab, 3f), (RoR2_Base_Golem.ExplosionGolem_prefab, 2f) };
+            GameObject explosionGolem = null;
+            foreach (var (key, duration) in effects)
+            {
+                // An effect prefab named as its key's file: EffectComponent (scaled), VFXAttributes, DestroyOnTimer, one renderer.
+                var go = new GameObject(System.IO.Path.GetFileNameWithoutExtension(key));
+                go.AddComponent<EffectComponent>().applyScale = true;
+                go.AddComponent<VFXAttributes>();
+                go.AddComponent<DestroyOnTimer>().duration = duration;
+                Renderer(go.transform, "Flash", Color.white, false);
+                pack.effectDefs.Add(new EffectDef(go));
+                Addressables.Register(key, go);
+                explosionGolem = go;
+            }
 
-            CommandoGrenadeGhost = new GameObject("CommandoGrenadeGhost");
-            CommandoGrenadeGhost.AddComponent<ProjectileGhostController>();
-            Renderer(CommandoGrenadeGhost.transform, "mdlCommandoGrenade", new Color(0.4f, 0.45f, 0.3f));
-            CommandoGrenadeProjectile = Grenade();
-            pack.projectilePrefabs.Add(CommandoGrenadeProjectile);
+            var grenade = Grenade(explosionGolem);
+            pack.projectilePrefabs.Add(grenade);
+            Addressables.Register(RoR2_Base_Commando.CommandoGrenadeProjectile_prefab, grenade);
 
-            CommandoBody = Body("CommandoBody", "COMMANDO_BODY", 110f, 33f, 1f, 12f, 7f, 15f, 1, 0f, 1f, 100f, 0.5f, 1.82f, false, true);
-            CommandoSkills(CommandoBody, pack);
-            CommandoDisplay = Display();
-            LemurianBody = Body("LemurianBody", "LEMURIAN_BODY", 80f, 24f, 0f, 12f, 8f, 16f, 1, 0f, 0f, 100f, 0.6f, 2f, false, true);
-            GolemBody = Body("GolemBody", "GOLEM_BODY", 480f, 144f, 0f, 20f, 5f, 10f, 1, 20f, 0f, 600f, 1.2f, 4.5f, false, true);
-            TitanBody = Body("TitanBody", "TITAN_BODY", 2100f, 630f, 0f, 40f, 5f, 0f, 1, 20f, 0f, 1200f, 3f, 10f, true, false);
-            pack.bodyPrefabs.Add(new[] { CommandoBody, LemurianBody, GolemBody, TitanBody });
+            var commandoBody = Body("CommandoBody", 110f, 33f, 1f, 12f, 7f, 15f, 0f, 1f, 100f, 0.5f, 1.82f, false);
+            CommandoSkills(commandoBody, pack);
+            var commandoDisplay = new GameObject("CommandoDisplay");
+            Model(commandoDisplay.transform, "mdlCommandoDualies", "meshCommando");
+            Addressables.Register(RoR2_Base_Commando.CommandoBody_prefab, commandoBody);
+            Addressables.Register(RoR2_Base_Commando.CommandoDisplay_prefab, commandoDisplay);
+            pack.bodyPrefabs.Add(new[] { commandoBody,
+                Body("LemurianBody", 80f, 24f, 0f, 12f, 8f, 16f, 0f, 0f, 100f, 0.6f, 2f, false),
+                Body("GolemBody", 480f, 144f, 0f, 20f, 5f, 10f, 20f, 0f, 600f, 1.2f, 4.5f, false),
+                Body("TitanBody", 2100f, 630f, 0f, 40f, 5f, 0f, 20f, 0f, 1200f, 3f, 10f, true) });
 
-            Language.SetString("COMMANDO_BODY_NAME", "Commando");
-            Language.SetString("COMMANDO_BODY_SUBTITLE", "Soldier of Fortune");
-            Language.SetString("COMMANDO_DESCRIPTION", "The Commando is a soldier with a pistol, a roll and a grenade.");
-            Language.SetString("LEMURIAN_BODY_NAME", "Lemurian");
-            Language.SetString("GOLEM_BODY_NAME", "Stone Golem");
-            Language.SetString("TITAN_BODY_NAME", "Stone Titan");
+            foreach (var (token, text) in new[] { ("COMMANDO_BODY_NAME", "Commando"), ("COMMANDO_BODY_SUBTITLE", "Soldier of Fortune"),
+                ("COMMANDO_DESCRIPTION", "The Commando is a soldier with a pistol, a roll and a grenade."),
+                ("LEMURIAN_BODY_NAME", "Lemurian"), ("GOLEM_BODY_NAME", "Stone Golem"), ("TITAN_BODY_NAME", "Stone Titan") })
+                Language.SetString(token, text);
             var commando = ScriptableObject.CreateInstance<SurvivorDef>();
             commando.name = commando.cachedName = "Commando";
-            commando.bodyPrefab = CommandoBody;
-            commando.displayPrefab = CommandoDisplay;
-            commando.primaryColor = new Color(0.93f, 0.62f, 0.23f);
-            commando.displayNameToken = "COMMANDO_BODY_NAME";
-            commando.descriptionToken = "COMMANDO_DESCRIPTION";
+            commando.bodyPrefab = commandoBody; commando.displayPrefab = commandoDisplay;
+            commando.displayNameToken = "COMMANDO_BODY_NAME"; commando.descriptionToken = "COMMANDO_DESCRIPTION";
             commando.desiredSortPosition = 1f;
             pack.survivorDefs.Add(commando);
 
             pack.entityStateTypes.Add(new[] { typeof(GenericCharacterMain), typeof(GenericCharacterDeath), typeof(Idle), typeof(StunState), typeof(FrozenState) });
             pack.buffDefs.Add(new[] { RoR2Content.Buffs.HiddenInvincibility, RoR2Content.Buffs.Slow80 });
+            Stubs.Engine.BuildingAssets = false;
         }
 
-        // An effect prefab: EffectComponent (scaled), VFXAttributes, DestroyOnTimer, one renderer.
-        static GameObject Effect(string name, float duration)
-        {
-            var go = new GameObject(name);
-            go.AddComponent<EffectComponent>().applyScale = true;
-            var vfx = go.AddComponent<VFXAttributes>();
-            vfx.vfxPriority = VFXAttributes.VFXPriority.Always;
-            vfx.vfxIntensity = VFXAttributes.VFXIntensity.Medium;
-            go.AddComponent<DestroyOnTimer>().duration = duration;
-            Renderer(go.transform, "Flash", Color.white, false);
-            return go;
-        }
-
-        static Renderer Renderer(Transform parent, string name, Color color, bool skinned = false)
+        static Renderer Renderer(Transform parent, string name, Color color, bool skinned)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
@@ -115,137 +84,112 @@ namespace RoR2
             return r;
         }
 
-        // The Commando's grenade: flies under gravity and explodes on impact.
-        static GameObject Grenade()
+        // A model under parent: one skinned mesh, an Animator and a CharacterModel.
+        static CharacterModel Model(Transform parent, string name, string mesh)
         {
+            var model = new GameObject(name);
+            model.transform.SetParent(parent, false);
+            var smr = (SkinnedMeshRenderer)Renderer(model.transform, mesh, Skin, true);
+            model.AddComponent<Animator>();
+            var cm = model.AddComponent<CharacterModel>();
+            cm.baseRendererInfos = new[] { new CharacterModel.RendererInfo { renderer = smr, defaultMaterial = smr.sharedMaterial,
+                defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On } };
+            return cm;
+        }
+
+        static Transform Child(Transform parent, string name, float y)
+        {
+            var t = new GameObject(name).transform;
+            t.SetParent(parent, false);
+            t.localPosition = new Vector3(0f, y, 0f);
+            return t;
+        }
+
+        // The Commando's grenade: flies under gravity and explodes on impact.
+        static GameObject Grenade(GameObject impactEffect)
+        {
+            var ghost = new GameObject("CommandoGrenadeGhost");
+            ghost.AddComponent<ProjectileGhostController>();
+            Renderer(ghost.transform, "mdlCommandoGrenade", new Color(0.4f, 0.45f, 0.3f), false);
             var go = new GameObject("CommandoGrenadeProjectile") { layer = LayerIndex.projectile.intVal };
             go.AddComponent<NetworkIdentity>();
-            go.AddComponent<ProjectileController>().ghostPrefab = CommandoGrenadeGhost;
+            go.AddComponent<ProjectileController>().ghostPrefab = ghost;
             var simple = go.AddComponent<ProjectileSimple>();
-            simple.desiredForwardSpeed = 40f;
-            simple.lifetime = 5f;
+            simple.desiredForwardSpeed = 40f; simple.lifetime = 5f;
             go.AddComponent<ProjectileDamage>();
             go.AddComponent<TeamFilter>();
             var boom = go.AddComponent<ProjectileImpactExplosion>();
-            boom.blastRadius = 11f;
-            boom.blastDamageCoefficient = 1f;
-            boom.blastProcCoefficient = 1f;
-            boom.falloffModel = BlastAttack.FalloffModel.None;
-            boom.destroyOnWorld = true;
-            boom.destroyOnEnemy = true;
-            boom.lifetime = 5f;
-            boom.impactEffect = ExplosionGolem;
+            boom.blastRadius = 11f; boom.blastDamageCoefficient = boom.blastProcCoefficient = 1f; boom.falloffModel = BlastAttack.FalloffModel.None;
+            boom.destroyOnWorld = boom.destroyOnEnemy = true; boom.lifetime = 5f; boom.impactEffect = impactEffect;
             var rb = go.AddComponent<Rigidbody>();
-            rb.useGravity = true;
-            rb.mass = 1f;
+            rb.useGravity = true; rb.mass = 1f;
             go.AddComponent<SphereCollider>().radius = 0.3f;
             return go;
         }
 
         // A character body: feet at the pivot, capsule center (0, height/2, 0), a model under ModelBase with one hurtbox.
-        static GameObject Body(string name, string token, float health, float levelHealth, float regen, float damage, float speed, float jump,
-            int jumps, float armor, float crit, float mass, float radius, float height, bool champion, bool freezable)
+        // "CommandoBody" has the tokens COMMANDO_BODY_NAME and _SUBTITLE; champions can't be frozen.
+        static GameObject Body(string name, float health, float levelHealth, float regen, float damage, float speed, float jump,
+            float armor, float crit, float mass, float radius, float height, bool champion)
         {
             var go = new GameObject(name);
-            go.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
+            string token = name.Replace("Body", "_BODY").ToUpperInvariant();
+            go.AddComponent<NetworkIdentity>();
             var body = go.AddComponent<CharacterBody>();
-            body.baseNameToken = token + "_NAME";
-            body.subtitleNameToken = token + "_SUBTITLE";
-            body.bodyColor = Color.gray;
-            body.baseMaxHealth = health; body.levelMaxHealth = levelHealth;
-            body.baseRegen = regen; body.levelRegen = regen * 0.2f;
-            body.baseDamage = damage; body.levelDamage = damage * 0.2f;
-            body.baseMoveSpeed = speed; body.levelMoveSpeed = 0f;
-            body.baseAcceleration = 80f;
-            body.baseJumpPower = jump; body.levelJumpPower = 0f;
-            body.baseJumpCount = jumps;
-            body.baseArmor = armor; body.levelArmor = 0f;
-            body.baseCrit = crit; body.levelCrit = 0f;
-            body.baseAttackSpeed = 1f; body.levelAttackSpeed = 0f;
-            body.sprintingSpeedMultiplier = 1.45f;
-            body.isChampion = champion;
+            body.baseNameToken = token + "_NAME"; body.subtitleNameToken = token + "_SUBTITLE";
+            body.baseMaxHealth = health; body.levelMaxHealth = levelHealth; body.baseRegen = regen; body.levelRegen = regen * 0.2f;
+            body.baseDamage = damage; body.levelDamage = damage * 0.2f; body.baseMoveSpeed = speed; body.baseAcceleration = 80f;
+            body.baseJumpPower = jump; body.baseJumpCount = 1; body.baseArmor = armor; body.baseCrit = crit; body.baseAttackSpeed = 1f;
+            body.sprintingSpeedMultiplier = 1.45f; body.isChampion = champion;
             go.AddComponent<TeamComponent>();
-            go.AddComponent<HealthComponent>();
+            var health_ = go.AddComponent<HealthComponent>();
 
-            var capsule = go.AddComponent<CapsuleCollider>();
-            capsule.radius = radius; capsule.height = height; capsule.center = new Vector3(0f, height * 0.5f, 0f); capsule.direction = 1;
+            go.AddComponent<CapsuleCollider>();
             var rb = go.AddComponent<Rigidbody>();
             rb.isKinematic = true; rb.useGravity = false; rb.mass = mass;
             var kcm = go.AddComponent<KinematicCharacterMotor>();
-            kcm.Capsule = capsule;
             kcm.SetCapsuleDimensions(radius, height, height * 0.5f);
             var motor = go.AddComponent<CharacterMotor>();
-            motor.mass = mass;
-            motor.airControl = 0.25f;
-            motor.Motor = kcm;
+            motor.mass = mass; motor.airControl = 0.25f; motor.Motor = kcm;
 
-            var modelBase = new GameObject("ModelBase").transform;
-            modelBase.SetParent(go.transform, false);
-            var model = new GameObject(name == "CommandoBody" ? "mdlCommandoDualies" : "mdl" + name.Replace("Body", "")).transform;
-            model.SetParent(modelBase, false);
-            var smr = (SkinnedMeshRenderer)Renderer(model, "mesh" + name.Replace("Body", ""), new Color(0.6f, 0.55f, 0.5f), true);
-            var animator = model.gameObject.AddComponent<Animator>();
-            var cm = model.gameObject.AddComponent<CharacterModel>();
+            var modelBase = Child(go.transform, "ModelBase", 0f);
+            var cm = Model(modelBase, name == "CommandoBody" ? "mdlCommandoDualies" : "mdl" + name.Replace("Body", ""), "mesh" + name.Replace("Body", ""));
             cm.body = body;
-            cm.baseRendererInfos = new[] { new CharacterModel.RendererInfo { renderer = smr, defaultMaterial = smr.sharedMaterial,
-                defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On, ignoreOverlays = false } };
-            cm.mainSkinnedMeshRenderer = smr;
-            var hurtGo = new GameObject("HurtBox") { layer = LayerIndex.entityPrecise.intVal };
-            hurtGo.transform.SetParent(model, false);
-            hurtGo.transform.localPosition = new Vector3(0f, height * 0.5f, 0f);
+            var model = cm.transform;
+            var hurtGo = Child(model, "HurtBox", height * 0.5f).gameObject;
+            hurtGo.layer = LayerIndex.entityPrecise.intVal;
             var hurtCol = hurtGo.AddComponent<CapsuleCollider>();
-            hurtCol.direction = 1; hurtCol.radius = radius * 0.9f; hurtCol.height = height * 0.95f;
-            var hb = hurtGo.AddComponent<HurtBox>();
-            hb.healthComponent = go.GetComponent<HealthComponent>();
-            hb.isBullseye = true;
-            var group = model.gameObject.AddComponent<HurtBoxGroup>();
-            group.hurtBoxes = new[] { hb };
-            group.mainHurtBox = hb;
-            group.bullseyeCount = 1;
-            hb.hurtBoxGroup = group;
-            hb.indexInGroup = 0;
+            hurtCol.radius = radius * 0.9f; hurtCol.height = height * 0.95f;
+            hurtGo.AddComponent<HurtBox>().healthComponent = health_;
+            model.gameObject.AddComponent<HurtBoxGroup>();
             var locator = go.AddComponent<ModelLocator>();
-            locator.modelBaseTransform = modelBase;
-            locator.modelTransform = model;
+            locator.modelBaseTransform = modelBase; locator.modelTransform = model;
 
-            var aim = new GameObject("AimOrigin").transform;
-            aim.SetParent(go.transform, false);
-            aim.localPosition = new Vector3(0f, height * 0.8f, 0f);
-            body.aimOriginTransform = aim;
-            var pivot = new GameObject("CameraPivot").transform;
-            pivot.SetParent(go.transform, false);
-            pivot.localPosition = new Vector3(0f, height * 0.9f, 0f);
+            body.aimOriginTransform = Child(go.transform, "AimOrigin", height * 0.8f);
+            Child(go.transform, "CameraPivot", height * 0.9f);
 
             var dir = go.AddComponent<CharacterDirection>();
-            dir.targetTransform = modelBase;
-            dir.modelAnimator = animator;
-            dir.turnSpeed = 720f;
+            dir.targetTransform = modelBase; dir.turnSpeed = 720f;
             go.AddComponent<InputBankTest>();
             go.AddComponent<SkillLocator>();
 
-            var bodyMachine = go.AddComponent<EntityStateMachine>();
-            bodyMachine.customName = "Body";
-            bodyMachine.initialStateType = new SerializableEntityStateType(typeof(GenericCharacterMain));
-            bodyMachine.mainStateType = new SerializableEntityStateType(typeof(GenericCharacterMain));
-            var weaponMachine = go.AddComponent<EntityStateMachine>();
-            weaponMachine.customName = "Weapon";
-            weaponMachine.initialStateType = new SerializableEntityStateType(typeof(Idle));
-            weaponMachine.mainStateType = new SerializableEntityStateType(typeof(Idle));
+            var bodyMachine = Machine(go, "Body", typeof(GenericCharacterMain));
+            Machine(go, "Weapon", typeof(Idle));
             var death = go.AddComponent<CharacterDeathBehavior>();
             death.deathState = new SerializableEntityStateType(typeof(GenericCharacterDeath));
             death.deathStateMachine = bodyMachine;
             var hurt = go.AddComponent<SetStateOnHurt>();
-            hurt.canBeFrozen = freezable;
-            hurt.canBeStunned = true;
-            hurt.canBeHitStunned = !champion;
-
-            var camParams = ScriptableObject.CreateInstance<CharacterCameraParams>();
-            camParams.name = "ccp" + name;
-            camParams.data.minPitch = -70f; camParams.data.maxPitch = 70f; camParams.data.wallCushion = 0.1f;
-            camParams.data.pivotVerticalOffset = 0f;
-            camParams.data.idealLocalCameraPos = new Vector3(0f, 0f, -10f);
-            go.AddComponent<CameraTargetParams>().cameraParams = camParams;
+            hurt.canBeFrozen = !champion; hurt.canBeStunned = true;
+            go.AddComponent<CameraTargetParams>();
             return go;
+        }
+
+        static EntityStateMachine Machine(GameObject go, string name, System.Type state)
+        {
+            var m = go.AddComponent<EntityStateMachine>();
+            m.customName = name;
+            m.initialStateType = m.mainStateType = new SerializableEntityStateType(state);
+            return m;
         }
 
         // Four plain one-variant families; the Commando's skills only enter Idle on the Weapon machine.
@@ -264,38 +208,18 @@ namespace RoR2
                 Language.SetString(s.skillNameToken, names[i]);
                 Language.SetString(s.skillDescriptionToken, names[i] + ".");
                 s.activationState = new SerializableEntityStateType(typeof(Idle));
-                s.activationStateMachineName = "Weapon";
-                s.interruptPriority = InterruptPriority.Any;
-                s.baseRechargeInterval = i == 0 ? 0f : 4f;
-                s.baseMaxStock = 1; s.rechargeStock = 1; s.requiredStock = 1; s.stockToConsume = 1;
+                s.activationStateMachineName = "Weapon"; s.interruptPriority = InterruptPriority.Any; s.baseRechargeInterval = i == 0 ? 0f : 4f;
+                s.baseMaxStock = s.rechargeStock = s.requiredStock = s.stockToConsume = 1;
                 s.fullRestockOnAssign = true;
                 s.icon = Sprite.Create(new Texture2D(128, 128, TextureFormat.RGBA32, false), new Rect(0f, 0f, 128f, 128f), new Vector2(0.5f, 0.5f));
                 var family = ScriptableObject.CreateInstance<SkillFamily>();
                 family.name = "Commando" + ids[i] + "Family";
-                family.variants = new[] { new SkillFamily.Variant { skillDef = s, viewableNode = new ViewablesCatalog.Node(s.skillNameToken, false, null) } };
-                var slot = bodyPrefab.AddComponent<GenericSkill>();
-                slot._skillFamily = family;
-                slot.skillName = ids[i];
-                slots[i] = slot;
-                pack.skillDefs.Add(s);
-                pack.skillFamilies.Add(family);
+                family.variants = new[] { new SkillFamily.Variant { skillDef = s } };
+                slots[i] = bodyPrefab.AddComponent<GenericSkill>();
+                slots[i]._skillFamily = family;
+                pack.skillDefs.Add(s); pack.skillFamilies.Add(family);
             }
             locator.primary = slots[0]; locator.secondary = slots[1]; locator.utility = slots[2]; locator.special = slots[3];
-        }
-
-        // The lobby display: a root with the model (CharacterModel) as a child.
-        static GameObject Display()
-        {
-            var go = new GameObject("CommandoDisplay");
-            var model = new GameObject("mdlCommandoDualies");
-            model.transform.SetParent(go.transform, false);
-            var smr = (SkinnedMeshRenderer)Renderer(model.transform, "meshCommando", new Color(0.6f, 0.55f, 0.5f), true);
-            model.AddComponent<Animator>();
-            var cm = model.AddComponent<CharacterModel>();
-            cm.baseRendererInfos = new[] { new CharacterModel.RendererInfo { renderer = smr, defaultMaterial = smr.sharedMaterial,
-                defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On } };
-            cm.mainSkinnedMeshRenderer = smr;
-            return go;
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using EntityStates;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -16,20 +15,14 @@ namespace RoR2
     // Convention: the body's pivot (transform.position) is at its feet; the capsule's center is (0, height/2, 0).
     public partial class CharacterBody : NetworkBehaviour
     {
-        [Flags]
-        public enum BodyFlags : uint
-        {
-            None = 0, IgnoreFallDamage = 1 << 0, Mechanical = 1 << 1, Masterless = 1 << 2, ImmuneToGoo = 1 << 3,
-            ImmuneToExecutes = 1 << 4, SprintAnyDirection = 1 << 5, ResistantToAOE = 1 << 6, HasBackstabPassive = 1 << 7, Void = 1 << 10,
-        }
+        [Flags] public enum BodyFlags : uint { IgnoreFallDamage = 1 }
 
         public string baseNameToken, subtitleNameToken;
         public Color bodyColor = Color.white;
         public Texture portraitIcon;
         public float baseMaxHealth = 100f, levelMaxHealth = 30f, baseRegen = 1f, levelRegen = 0.2f;
-        public float baseDamage = 12f, levelDamage = 2.4f, baseMoveSpeed = 7f, levelMoveSpeed, baseAcceleration = 80f;
-        public float baseJumpPower = 15f, levelJumpPower, baseArmor, levelArmor, baseCrit = 1f, levelCrit;
-        public float baseAttackSpeed = 1f, levelAttackSpeed;
+        public float baseDamage = 12f, levelDamage = 2.4f, baseMoveSpeed = 7f, baseAcceleration = 80f;
+        public float baseJumpPower = 15f, baseArmor, baseCrit = 1f, baseAttackSpeed = 1f;
         public int baseJumpCount = 1;
         public float sprintingSpeedMultiplier = 1.45f;
         public bool isChampion, isBoss, isPlayerControlled;
@@ -39,8 +32,8 @@ namespace RoR2
         public BodyIndex bodyIndex = BodyIndex.None;
         public uint skinIndex;
 
-        // Computed by RecalculateStats.
-        public float level { get; private set; } = 1f;
+        // Levels come from nowhere in the stand-in. The rest is computed by RecalculateStats.
+        public float level => 1f;
         public float maxHealth { get; private set; }
         public float regen { get; private set; }
         public float damage { get; private set; }
@@ -66,82 +59,56 @@ namespace RoR2
         private static readonly List<CharacterBody> instances = new List<CharacterBody>();
         public static readonly ReadOnlyCollection<CharacterBody> readOnlyInstancesList = new ReadOnlyCollection<CharacterBody>(instances);
 
-        // Component shortcuts, looked up on first use (also on prefabs, which get no Awake).
-        private HealthComponent hc; private InputBankTest ib; private SkillLocator sl; private ModelLocator ml;
-        private CharacterMotor cm; private CharacterDirection cd; private TeamComponent tc; private Rigidbody rb;
-        private static T Get<T>(Component self, ref T cache) where T : Component { if (!cache) cache = self.GetComponent<T>(); return cache ? cache : null; }
-        public HealthComponent healthComponent => Get(this, ref hc);
-        public InputBankTest inputBank => Get(this, ref ib);
-        public SkillLocator skillLocator => Get(this, ref sl);
-        public ModelLocator modelLocator => Get(this, ref ml);
-        public CharacterMotor characterMotor => Get(this, ref cm);
-        public CharacterDirection characterDirection => Get(this, ref cd);
-        public TeamComponent teamComponent => Get(this, ref tc);
-        public Rigidbody rigidbody => Get(this, ref rb);
-        public GameObject masterObject => null;
+        public HealthComponent healthComponent => GetComponent<HealthComponent>();
+        public InputBankTest inputBank => GetComponent<InputBankTest>();
+        public SkillLocator skillLocator => GetComponent<SkillLocator>();
+        public ModelLocator modelLocator => GetComponent<ModelLocator>();
+        public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
+        public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
+        public TeamComponent teamComponent => GetComponent<TeamComponent>();
+        public Rigidbody rigidbody => GetComponent<Rigidbody>();
 
-        private CapsuleCollider Capsule => characterMotor && characterMotor.Motor ? characterMotor.Motor.Capsule ?? GetComponent<CapsuleCollider>() : GetComponent<CapsuleCollider>();
+        private CapsuleCollider Capsule => GetComponent<CapsuleCollider>();
         public Vector3 corePosition { get { var c = Capsule; return c ? transform.TransformPoint(c.center) : transform.position; } }
-        public Vector3 footPosition
-        {
-            get
-            {
-                var c = Capsule;
-                return c ? transform.TransformPoint(c.center - Vector3.up * (Mathf.Max(c.height, 2f * c.radius) * 0.5f)) : transform.position;
-            }
-        }
+        public Vector3 footPosition { get { var c = Capsule; return c ? transform.TransformPoint(c.center - Vector3.up * (Mathf.Max(c.height, 2f * c.radius) * 0.5f)) : transform.position; } }
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition;
         public float radius { get { var c = Capsule; return c ? c.radius * Mathf.Abs(transform.lossyScale.x) : 1f; } }
-        public float bestFitRadius => radius;
 
-        // Buffs: a stack count per BuffIndex, and timers for the timed stacks.
-        private int[] buffs = new int[0];
+        // Buffs: every stack is timed, with its own timer.
         private readonly List<(BuffIndex index, float left)> timedBuffs = new List<(BuffIndex, float)>();
 
-        protected virtual void Awake() => RecalculateStats();
-        protected virtual void OnEnable() { if (!instances.Contains(this)) instances.Add(this); }
-        protected virtual void OnDisable() => instances.Remove(this);
-        protected virtual void OnDestroy() => instances.Remove(this);
-        protected virtual void Start() => RecalculateStats();
+        void Awake() => RecalculateStats();
+        void OnEnable() { if (!instances.Contains(this)) instances.Add(this); }
+        void OnDisable() => instances.Remove(this);
+        void Start() => RecalculateStats();
 
-        protected virtual void FixedUpdate()
+        void FixedUpdate()
         {
             float dt = Time.fixedDeltaTime;
             if (aimTimer > 0f) aimTimer = Mathf.Max(0f, aimTimer - dt);
-            bool changed = false;
-            for (int i = 0; i < timedBuffs.Count; i++)
-            {
-                var t = timedBuffs[i];
-                t.left -= dt;
-                if (t.left > 0f) { timedBuffs[i] = t; continue; }
-                timedBuffs.RemoveAt(i--);
-                if (Count(t.index) > 0) { buffs[(int)t.index]--; changed = true; }
-            }
-            if (changed) RecalculateStats();
+            for (int i = 0; i < timedBuffs.Count; i++) timedBuffs[i] = (timedBuffs[i].index, timedBuffs[i].left - dt);
+            if (timedBuffs.RemoveAll(t => t.left <= 0f) > 0) RecalculateStats();
             var h = healthComponent;
             if (h && h.alive && regen > 0f && h.health < h.fullHealth) h.Heal(regen * dt);
         }
 
         public void SetAimTimer(float duration) => aimTimer = duration;
-        // Levels come from nowhere in the stand-in; this lets a caller set one.
-        public void SetLevel(float value) { level = Mathf.Max(1f, value); RecalculateStats(); }
 
         public void RecalculateStats() => On.RoR2.CharacterBody.Invoke(this, s => s.RecalculateStatsOriginal());
 
-        // The game's own computation: base + level values, R2API's coefficients, buffs, sprint.
+        // The game's own computation at level 1: base values, R2API's coefficients, buffs, sprint.
         private void RecalculateStatsOriginal()
         {
-            float lv = level - 1f;
             var a = R2API.RecalculateStatsAPI.Collect(this);
             float oldMax = maxHealth;
-            maxHealth = (baseMaxHealth + levelMaxHealth * lv + a.baseHealthAdd) * (1f + a.healthMultAdd);
-            regen = (baseRegen + levelRegen * lv + a.baseRegenAdd) * (1f + a.regenMultAdd);
-            damage = (baseDamage + levelDamage * lv + a.baseDamageAdd) * (1f + a.damageMultAdd);
-            attackSpeed = (baseAttackSpeed + levelAttackSpeed * lv + a.baseAttackSpeedAdd) * (1f + a.attackSpeedMultAdd);
-            crit = baseCrit + levelCrit * lv + a.critAdd;
-            armor = baseArmor + levelArmor * lv + a.armorAdd;
-            jumpPower = (baseJumpPower + levelJumpPower * lv + a.baseJumpPowerAdd) * (1f + a.jumpPowerMultAdd);
-            float walk = (baseMoveSpeed + levelMoveSpeed * lv + a.baseMoveSpeedAdd) * (1f + a.moveSpeedMultAdd) / (1f + a.moveSpeedReductionMultAdd);
+            maxHealth = (baseMaxHealth + a.baseHealthAdd) * (1f + a.healthMultAdd);
+            regen = (baseRegen + a.baseRegenAdd) * (1f + a.regenMultAdd);
+            damage = (baseDamage + a.baseDamageAdd) * (1f + a.damageMultAdd);
+            attackSpeed = (baseAttackSpeed + a.baseAttackSpeedAdd) * (1f + a.attackSpeedMultAdd);
+            crit = baseCrit + a.critAdd;
+            armor = baseArmor + a.armorAdd;
+            jumpPower = (baseJumpPower + a.baseJumpPowerAdd) * (1f + a.jumpPowerMultAdd);
+            float walk = (baseMoveSpeed + a.baseMoveSpeedAdd) * (1f + a.moveSpeedMultAdd) / (1f + a.moveSpeedReductionMultAdd);
             if (HasBuff(RoR2Content.Buffs.Slow80)) walk *= 0.2f;
             moveSpeed = sprinting ? walk * sprintingSpeedMultiplier : walk;
             // Acceleration grows and shrinks with the speed, so reaching full speed takes as long.
@@ -152,47 +119,16 @@ namespace RoR2
         }
 
         // --- Buffs ---
-        private int Count(BuffIndex i) => i >= 0 && (int)i < buffs.Length ? buffs[(int)i] : 0;
-        public int GetBuffCount(BuffIndex i) => Count(i);
-        public int GetBuffCount(BuffDef def) => def ? Count(def.buffIndex) : 0;
-        public bool HasBuff(BuffIndex i) => Count(i) > 0;
+        public bool HasBuff(BuffIndex i) => timedBuffs.Exists(t => t.index == i);
         public bool HasBuff(BuffDef def) => def && HasBuff(def.buffIndex);
-        public void AddBuff(BuffDef def) { if (def) AddBuff(def.buffIndex); }
-        public void AddBuff(BuffIndex i)
-        {
-            if (i < 0) return;
-            if ((int)i >= buffs.Length) Array.Resize(ref buffs, Math.Max((int)i + 1, BuffCatalog.buffCount));
-            var def = BuffCatalog.GetBuffDef(i);
-            if (def && !def.canStack && buffs[(int)i] > 0) return;
-            buffs[(int)i]++;
-            RecalculateStats();
-        }
-        public void RemoveBuff(BuffDef def) { if (def) RemoveBuff(def.buffIndex); }
-        public void RemoveBuff(BuffIndex i)
-        {
-            if (Count(i) <= 0) return;
-            buffs[(int)i]--;
-            RecalculateStats();
-        }
-        public void ClearTimedBuffs(BuffIndex i)
-        {
-            int n = timedBuffs.RemoveAll(t => t.index == i);
-            for (int k = 0; k < n && Count(i) > 0; k++) buffs[(int)i]--;
-            if (n > 0) RecalculateStats();
-        }
         // A stacking buff gets a new stack with its own timer; a non-stacking one has its timer extended.
         public void AddTimedBuff(BuffIndex i, float duration)
         {
             if (i < 0) return;
-            var def = BuffCatalog.GetBuffDef(i);
-            if (def && !def.canStack && Count(i) > 0)
-            {
-                int k = timedBuffs.FindIndex(t => t.index == i);
-                if (k >= 0) timedBuffs[k] = (i, Mathf.Max(timedBuffs[k].left, duration));
-                return;
-            }
+            int k = timedBuffs.FindIndex(t => t.index == i);
+            if (k >= 0 && !BuffCatalog.GetBuffDef(i).canStack) { timedBuffs[k] = (i, Mathf.Max(timedBuffs[k].left, duration)); return; }
             timedBuffs.Add((i, duration));
-            AddBuff(i);
+            RecalculateStats();
         }
         public void AddTimedBuff(BuffDef def, float duration) { if (def) AddTimedBuff(def.buffIndex, duration); }
         public void AddTimedBuffAuthority(BuffIndex i, float duration) => AddTimedBuff(i, duration);
@@ -214,22 +150,20 @@ namespace RoR2
             var s = new StringBuilder();
             var h = healthComponent;
             var m = characterMotor;
-            string team = teamComponent ? teamComponent.teamIndex.ToString() : "None";
-            s.Append($"{GetDisplayName()} [{gameObject.name}] team {team}");
+            s.Append($"{GetDisplayName()} [{gameObject.name}] team {(teamComponent ? teamComponent.teamIndex.ToString() : "None")}");
             if (isPlayerControlled) s.Append(" (player)");
             s.Append(h ? $" health {F(h.health)}/{F(h.fullHealth)}{(h.alive ? "" : " dead")}" : " no health");
             s.Append($"\n  position {V(transform.position)} velocity {V(m ? m.velocity : rigidbody ? rigidbody.velocity : Vector3.zero)} grounded {(m ? m.isGrounded : false)}");
             s.Append($"\n  level {F(level)} damage {F(damage)} attackSpeed {F(attackSpeed)} moveSpeed {F(moveSpeed)} (base {F(baseMoveSpeed)})"
                 + $" jumpPower {F(jumpPower)} jumps {maxJumpCount} regen {F(regen)} armor {F(armor)} crit {F(crit)}"
                 + $" sprinting {isSprinting}");
-            var names = new List<string>();
-            for (int i = 0; i < buffs.Length; i++)
-                if (buffs[i] > 0)
-                {
-                    var def = BuffCatalog.GetBuffDef((BuffIndex)i);
-                    float left = timedBuffs.Where(t => (int)t.index == i).Select(t => t.left).DefaultIfEmpty(0f).Max();
-                    names.Add((def ? def.name : "buff" + i) + (buffs[i] > 1 ? " x" + buffs[i] : "") + (left > 0f ? $" ({left:0.0}s)" : ""));
-                }
+            var names = timedBuffs.GroupBy(t => t.index).OrderBy(g => g.Key).Select(g =>
+            {
+                var def = BuffCatalog.GetBuffDef(g.Key);
+                int n = g.Count();
+                float left = g.Max(t => t.left);
+                return (def ? def.name : "buff" + (int)g.Key) + (n > 1 ? " x" + n : "") + (left > 0f ? $" ({left:0.0}s)" : "");
+            }).ToList();
             s.Append("\n  buffs: " + (names.Count > 0 ? string.Join(", ", names) : "none"));
             var machines = GetComponents<EntityStateMachine>();
             s.Append("\n  states: " + (machines.Length > 0 ? string.Join(" ", machines.Select(e => $"{e.customName}={(e.state != null ? e.state.GetType().Name : "none")}")) : "none"));
@@ -240,15 +174,10 @@ namespace RoR2
         }
     }
 
+    // Nothing boards one in the stand-in.
     public class VehicleSeat : MonoBehaviour
     {
-        public CharacterBody currentPassengerBody;
-        public void EjectPassenger(GameObject passenger) { if (currentPassengerBody && currentPassengerBody.gameObject == passenger) EjectPassenger(); }
-        public void EjectPassenger()
-        {
-            if (currentPassengerBody) currentPassengerBody.currentVehicle = null;
-            currentPassengerBody = null;
-        }
+        public void EjectPassenger(GameObject passenger) { }
     }
 
     // --- Buffs ---
@@ -257,25 +186,20 @@ namespace RoR2
     public class BuffDef : ScriptableObject
     {
         public BuffIndex buffIndex = BuffIndex.None;
-        public bool isHidden, canStack = true, isDebuff, isCooldown;
-        public Color buffColor = Color.white;
-        public Sprite iconSprite;
+        public bool isHidden, canStack = true, isDebuff;
     }
 
     public static class BuffCatalog
     {
         private static readonly List<BuffDef> defs = new List<BuffDef>();
-        public static int buffCount => defs.Count;
         // Assigns the next index; registering the same def again keeps its index.
         public static BuffIndex Register(BuffDef def)
         {
-            if (!def) return BuffIndex.None;
             int at = defs.IndexOf(def);
             if (at < 0) { at = defs.Count; defs.Add(def); }
             return def.buffIndex = (BuffIndex)at;
         }
         public static BuffDef GetBuffDef(BuffIndex i) => i >= 0 && (int)i < defs.Count ? defs[(int)i] : null;
-        public static BuffIndex FindBuffIndex(string name) => defs.FirstOrDefault(d => d.name == name)?.buffIndex ?? BuffIndex.None;
     }
 
     public static partial class RoR2Content
@@ -297,12 +221,11 @@ namespace RoR2
     }
 
     // --- Teams ---
-    public enum TeamIndex : sbyte { None = -1, Neutral = 0, Player, Monster, Lunar, Void, Count }
+    public enum TeamIndex : sbyte { None = -1, Neutral = 0, Player, Monster, Count }
 
     public class TeamComponent : MonoBehaviour
     {
         public TeamIndex teamIndex = TeamIndex.None;
-        public CharacterBody body => GetComponent<CharacterBody>();
         public static TeamIndex GetObjectTeam(GameObject g)
         {
             var t = g ? g.GetComponent<TeamComponent>() : null;
@@ -313,31 +236,17 @@ namespace RoR2
     public struct TeamMask
     {
         public byte a;
-        public static readonly TeamMask none = default;
-        public static readonly TeamMask all = new TeamMask { a = (1 << (int)TeamIndex.Count) - 1 };
-        public static readonly TeamMask allButNeutral = new TeamMask { a = (byte)(all.a & ~1) };
         public bool HasTeam(TeamIndex t) => t >= 0 && t < TeamIndex.Count && (a & (1 << (int)t)) != 0;
-        public void AddTeam(TeamIndex t) { if (t >= 0 && t < TeamIndex.Count) a |= (byte)(1 << (int)t); }
-        public void RemoveTeam(TeamIndex t) { if (t >= 0 && t < TeamIndex.Count) a &= (byte)~(1 << (int)t); }
         // Every team but the given one.
-        public static TeamMask GetEnemyTeams(TeamIndex t) { var m = all; m.RemoveTeam(t); return m; }
-        public static TeamMask AllExcept(TeamIndex t) => GetEnemyTeams(t);
-        public override string ToString() { var m = this; return string.Join("|", Enumerable.Range(0, (int)TeamIndex.Count).Where(i => m.HasTeam((TeamIndex)i)).Select(i => ((TeamIndex)i).ToString())); }
+        public static TeamMask GetEnemyTeams(TeamIndex t) =>
+            new TeamMask { a = (byte)(((1 << (int)TeamIndex.Count) - 1) & ~(t >= 0 && t < TeamIndex.Count ? 1 << (int)t : 0)) };
     }
 
+    // Friendly fire is always off in the stand-in.
     public static class FriendlyFireManager
     {
-        public enum FriendlyFireMode { Off, FriendlyFire, FreeForAll }
-        public static FriendlyFireMode friendlyFireMode = FriendlyFireMode.Off;
-        private static TeamIndex TeamOf(HealthComponent victim)
-        {
-            if (!victim) return TeamIndex.None;
-            var t = victim.body ? victim.body.teamComponent : victim.GetComponent<TeamComponent>();
-            return t ? t.teamIndex : TeamIndex.None;
-        }
         public static bool ShouldSplashHitProceed(HealthComponent victim, TeamIndex attackerTeam) =>
-            victim && (TeamOf(victim) != attackerTeam || friendlyFireMode != FriendlyFireMode.Off);
-        public static bool ShouldDirectHitProceed(HealthComponent victim, TeamIndex attackerTeam) => ShouldSplashHitProceed(victim, attackerTeam);
+            victim && TeamComponent.GetObjectTeam(victim.gameObject) != attackerTeam;
     }
 
     // --- Input ---
@@ -347,11 +256,10 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState) { wasDown = down; down = newState; }
         }
 
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, interact, activateEquipment;
+        public ButtonState skill1, skill2, skill3, skill4, jump, sprint;
         public Vector3 moveVector;
         private Vector3 aim;
         // Normalized; until set, the body's facing.
@@ -365,24 +273,19 @@ namespace RoR2
             }
             set => aim = value.sqrMagnitude > 1e-8f ? value.normalized : Vector3.zero;
         }
-        public Vector3 aimOrigin { get { var b = GetComponent<CharacterBody>(); return b ? b.aimOrigin : transform.position; } }
-        public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
+        public Ray GetAimRay() { var b = GetComponent<CharacterBody>(); return new Ray(b ? b.aimOrigin : transform.position, aimDirection); }
 
         // After every FixedUpdate of the frame has read the buttons, this frame's state becomes the previous one,
         // so justPressed is true for exactly one frame after a press.
         private void Update()
         {
             skill1.wasDown = skill1.down; skill2.wasDown = skill2.down; skill3.wasDown = skill3.down; skill4.wasDown = skill4.down;
-            jump.wasDown = jump.down; sprint.wasDown = sprint.down; interact.wasDown = interact.down; activateEquipment.wasDown = activateEquipment.down;
+            jump.wasDown = jump.down; sprint.wasDown = sprint.down;
         }
     }
 
     // --- Facing ---
-    public class RootMotionAccumulator : MonoBehaviour
-    {
-        public Vector3 accumulatedRootMotion;
-        public Vector3 ExtractRootMotion() { var m = accumulatedRootMotion; accumulatedRootMotion = Vector3.zero; return m; }
-    }
+    public class RootMotionAccumulator : MonoBehaviour { }
 
     // Turns targetTransform's yaw toward moveVector at turnSpeed degrees per second.
     public class CharacterDirection : MonoBehaviour
@@ -397,7 +300,6 @@ namespace RoR2
 
         private Transform Target => targetTransform ? targetTransform : transform;
         private float Yaw => float.IsNaN(yaw) ? Target.eulerAngles.y : yaw;
-        public float yawValue => Yaw;
         public Vector3 forward
         {
             get => Quaternion.Euler(0f, Yaw, 0f) * Vector3.forward;
@@ -417,11 +319,7 @@ namespace RoR2
         {
             float cur = Yaw;
             Vector3 mv = moveVector; mv.y = 0f;
-            if (mv.sqrMagnitude > 1e-6f)
-            {
-                float want = Mathf.Atan2(mv.x, mv.z) * Mathf.Rad2Deg;
-                cur = Mathf.MoveTowardsAngle(cur, want, turnSpeed * Time.deltaTime);
-            }
+            if (mv.sqrMagnitude > 1e-6f) cur = Mathf.MoveTowardsAngle(cur, Mathf.Atan2(mv.x, mv.z) * Mathf.Rad2Deg, turnSpeed * Time.deltaTime);
             yaw = cur;
             Apply();
         }

@@ -8,6 +8,7 @@ using UnityEngine.Networking;
 namespace EntityStates
 {
     // A state type kept as its assembly-qualified name, so it survives Instantiate like Unity's serialized data.
+    // Every name is made from a type here, so the table of those types resolves it.
     [Serializable]
     public struct SerializableEntityStateType
     {
@@ -15,102 +16,36 @@ namespace EntityStates
         static readonly Dictionary<string, Type> known = new Dictionary<string, Type>();
 
         public SerializableEntityStateType(Type stateType) : this() { this.stateType = stateType; }
-        public SerializableEntityStateType(string typeName) : this() { _typeName = typeName ?? ""; }
-
-        public string typeName { get => _typeName ?? ""; set => _typeName = value ?? ""; }
 
         public Type stateType
         {
-            get
-            {
-                if (string.IsNullOrEmpty(_typeName)) return null;
-                lock (known)
-                {
-                    if (known.TryGetValue(_typeName, out var t)) return t;
-                    t = Type.GetType(_typeName, false);
-                    if (t == null)
-                    {
-                        // Plugins loaded from a file may not resolve by name: look through the loaded assemblies.
-                        string plain = _typeName.Split(',')[0].Trim();
-                        foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-                            if ((t = a.GetType(plain, false)) != null) break;
-                    }
-                    if (t != null && !typeof(EntityState).IsAssignableFrom(t)) t = null;
-                    if (t != null) known[_typeName] = t;
-                    return t;
-                }
-            }
-            set
-            {
-                if (value == null) { _typeName = ""; return; }
-                if (!typeof(EntityState).IsAssignableFrom(value)) throw new ArgumentException($"{value.FullName} is not an EntityState");
-                _typeName = value.AssemblyQualifiedName;
-                lock (known) known[_typeName] = value;
-            }
+            get => _typeName != null && known.TryGetValue(_typeName, out var t) ? t : null;
+            set => known[_typeName = value.AssemblyQualifiedName] = value;
         }
-        public override string ToString() => stateType?.FullName ?? "(none)";
     }
 }
 
 namespace RoR2
 {
-
     public partial class EntityStateMachine : NetworkBehaviour
     {
         public string customName;
-        public SerializableEntityStateType initialStateType;
-        public SerializableEntityStateType mainStateType;
-        public int networkIndex = -1;
+        public SerializableEntityStateType initialStateType, mainStateType;
 
         public EntityState state { get; private set; }
         public EntityState nextState { get; private set; }
         public bool destroying { get; private set; }
 
-        // Component shortcuts the states read, looked up once per machine.
-        public sealed class CommonComponentCache
-        {
-            public Transform transform;
-            public CharacterBody characterBody;
-            public CharacterMotor characterMotor;
-            public CharacterDirection characterDirection;
-            public Rigidbody rigidbody;
-            public InputBankTest inputBank;
-            public TeamComponent teamComponent;
-            public HealthComponent healthComponent;
-            public SkillLocator skillLocator;
-            public ModelLocator modelLocator;
-            public CommonComponentCache(GameObject g)
-            {
-                transform = g.transform;
-                characterBody = g.GetComponent<CharacterBody>();
-                characterMotor = g.GetComponent<CharacterMotor>();
-                characterDirection = g.GetComponent<CharacterDirection>();
-                rigidbody = g.GetComponent<Rigidbody>();
-                inputBank = g.GetComponent<InputBankTest>();
-                teamComponent = g.GetComponent<TeamComponent>();
-                healthComponent = g.GetComponent<HealthComponent>();
-                skillLocator = g.GetComponent<SkillLocator>();
-                modelLocator = g.GetComponent<ModelLocator>();
-            }
-        }
-        CommonComponentCache cache;
-        public CommonComponentCache commonComponents => cache ?? (cache = new CommonComponentCache(gameObject));
-
-        static readonly HashSet<System.Type> warned = new HashSet<System.Type>();
+        static readonly HashSet<Type> warned = new HashSet<Type>();
 
         // The initial state is entered as soon as the machine wakes (when its type is set by then), else at Start.
         void Awake()
         {
-            cache = new CommonComponentCache(gameObject);
             if (state == null) state = new Uninitialized { outer = this };
             EnterInitial();
         }
 
-        void Start()
-        {
-            cache = new CommonComponentCache(gameObject);
-            EnterInitial();
-        }
+        void Start() => EnterInitial();
 
         void EnterInitial()
         {
@@ -130,11 +65,7 @@ namespace RoR2
             if (warned.Add(t)) GameLog.Warning($"state {t.FullName} is not registered");
             return false;
         }
-        static EntityState Instantiate(SerializableEntityStateType t)
-        {
-            System.Type type = t.stateType;
-            return type == null ? null : EntityStateCatalog.InstantiateState(type);
-        }
+        static EntityState Instantiate(SerializableEntityStateType t) => EntityStateCatalog.InstantiateState(t.stateType);
 
         // Enters the state now: the old one exits, the new one enters.
         public void SetState(EntityState newState)
@@ -162,12 +93,6 @@ namespace RoR2
             if (s != null) SetNextState(s);
         }
 
-        public void SetStateToMain()
-        {
-            EntityState s = Instantiate(mainStateType) ?? Instantiate(initialStateType);
-            if (s != null) SetState(s);
-        }
-
         // The pending state (or the running one) decides: its minimum priority must not exceed the asked one.
         public bool CanInterruptState(InterruptPriority interruptPriority)
         {
@@ -182,13 +107,8 @@ namespace RoR2
             return true;
         }
 
-        public bool HasPendingState() => nextState != null;
-        public bool IsInMainState() => state != null && state.GetType() == mainStateType.stateType;
-        public bool IsInInitialState() => state != null && state.GetType() == initialStateType.stateType;
-
         public static EntityStateMachine FindByCustomName(GameObject gameObject, string customName)
         {
-            if (gameObject == null) return null;
             foreach (var m in gameObject.GetComponents<EntityStateMachine>())
                 if (m.customName == customName) return m;
             return null;
@@ -203,16 +123,14 @@ namespace RoR2
 
         void Update()
         {
-            if (destroying) return;
-            state?.Update();
+            if (!destroying) state?.Update();
         }
 
         void OnDestroy()
         {
             destroying = true;
-            EntityState s = state;
             nextState = null;
-            s?.OnExit();
+            state?.OnExit();
         }
     }
 }

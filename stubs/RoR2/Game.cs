@@ -14,48 +14,32 @@ namespace RoR2
     // The game's own log source: lines read "[Info   :RoR2] ...".
     public static class GameLog
     {
-        public static readonly ManualLogSource Source = new ManualLogSource("RoR2");
+        static readonly ManualLogSource Source = new ManualLogSource("RoR2");
         public static void Info(object o) => Source.LogInfo(o);
-        public static void Message(object o) => Source.LogMessage(o);
         public static void Warning(object o) => Source.LogWarning(o);
         public static void Error(object o) => Source.LogError(o);
-        public static void LogInfo(object o) => Source.LogInfo(o);
-        public static void LogWarning(object o) => Source.LogWarning(o);
-        public static void LogError(object o) => Source.LogError(o);
     }
 
     // Boots the stand-in game the way the real one starts: assets, plugin loader, content load, onLoad, title screen.
     public static class GameHost
     {
-        public static string gameRoot { get; private set; }
-        public static bool booted { get; private set; }
         public static bool quitRequested { get; internal set; }
 
         public static void Boot(string root)
         {
-            if (booted) throw new InvalidOperationException("the game is already booted in this process");
-            booted = true;
-            gameRoot = System.IO.Path.GetFullPath(root);
+            string gameRoot = System.IO.Path.GetFullPath(root);
             GameLog.Info($"booting, game folder {gameRoot}");
             Physics.gravity = new Vector3(0f, -30f, 0f); // the game's physics setting
             GameAssets.Build();
             BepInEx.Bootstrap.Chainloader.Start(gameRoot);
-            ContentManager.Load(new FixedContentPackProvider(GameAssets.BaseContent));
+            ContentManager.Load(GameAssets.BaseContent);
             foreach (var g in R2API.PrefabAPI.NetworkedPrefabs) ClientScene.RegisterPrefab(g);
             RoR2Application.Load();
-            TitleScreen();
-        }
-
-        // The title scene: the console (kept across scenes) and the main menu.
-        static void TitleScreen()
-        {
+            // The title scene: the console (kept across scenes) and the main menu.
             Stubs.Engine.LoadScene();
-            if (Console.instance == null)
-            {
-                var c = new GameObject("Console");
-                UnityEngine.Object.DontDestroyOnLoad(c);
-                c.AddComponent<Console>();
-            }
+            var c = new GameObject("Console");
+            UnityEngine.Object.DontDestroyOnLoad(c);
+            c.AddComponent<Console>();
             new GameObject("MainMenu").AddComponent<UI.MainMenu.MainMenuController>();
             GameLog.Info("title screen");
         }
@@ -69,132 +53,84 @@ namespace RoR2
         }
     }
 
-    public partial class RoR2Application : MonoBehaviour
+    public class RoR2Application : MonoBehaviour
     {
-        public static RoR2Application instance;
         public static event Action onLoad;
-        public static bool loadFinished { get; private set; }
-        public static bool isInSinglePlayer => NetworkServer.active && NetworkUser.readOnlyLocalPlayersList.Count == 1;
-        public static bool isInMultiPlayer => false;
-
-        internal static void Load()
-        {
-            var go = new GameObject("RoR2Application");
-            DontDestroyOnLoad(go);
-            instance = go.AddComponent<RoR2Application>();
-            loadFinished = true;
-            var handlers = onLoad;
-            if (handlers == null) return;
-            foreach (Action a in handlers.GetInvocationList())
-            {
-                try { a(); }
-                catch (Exception e) { GameLog.Error($"onLoad handler {a.Method.DeclaringType?.FullName}.{a.Method.Name} failed: {e}"); }
-            }
-        }
+        internal static void Load() => onLoad?.Invoke();
     }
 
-    // Game settings as console variables.
-    public abstract class BaseConVar
+    public class AudioManager : MonoBehaviour
     {
-        protected BaseConVar(string name, string helpText) { this.name = name; this.helpText = helpText; }
-        public readonly string name, helpText;
-        public abstract string GetString();
-        public abstract void SetString(string value);
-    }
-
-    public partial class AudioManager : MonoBehaviour
-    {
-        // A 0..100 volume whose value is sent to the sound engine's RTPC of the same bus.
-        public sealed class VolumeConVar : BaseConVar
+        // A 0..100 volume (a console variable) whose value is sent to the sound engine's RTPC of the same bus.
+        public sealed class VolumeConVar
         {
+            public readonly string name;
             readonly string rtpcName;
-            float value;
-            public VolumeConVar(string name, string rtpcName, string defaultValue) : base(name, "Volume, 0 to 100")
-            {
-                this.rtpcName = rtpcName;
-                value = float.Parse(defaultValue, CultureInfo.InvariantCulture);
-            }
-            public override string GetString() => value.ToString(CultureInfo.InvariantCulture);
-            public override void SetString(string s)
+            float value = 100f;
+            public VolumeConVar(string name, string rtpcName) { this.name = name; this.rtpcName = rtpcName; }
+            public string GetString() => value.ToString(CultureInfo.InvariantCulture);
+            public void SetString(string s)
             {
                 if (!float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v)) throw new FormatException($"{name}: not a number: {s}");
                 value = Mathf.Clamp(v, 0f, 100f);
                 AkSoundEngine.SetRTPCValue(rtpcName, value);
             }
         }
-        public static readonly VolumeConVar cvVolumeMaster = new VolumeConVar("volume_master", "Volume_Master", "100");
-        public static readonly VolumeConVar cvVolumeSfx = new VolumeConVar("volume_sfx", "Volume_SFX", "100");
-        public static readonly VolumeConVar cvVolumeMsx = new VolumeConVar("volume_msx", "Volume_MSX", "100");
+        public static readonly VolumeConVar cvVolumeSfx = new VolumeConVar("volume_sfx", "Volume_SFX");
+        public static readonly VolumeConVar cvVolumeMsx = new VolumeConVar("volume_msx", "Volume_MSX");
     }
 
     // The loadout chosen in the lobby: per body, each skill slot's variant index and the skin index.
-    public partial class Loadout
+    public class Loadout
     {
-        readonly Dictionary<BodyIndex, int[]> variants = new Dictionary<BodyIndex, int[]>();
+        readonly Dictionary<(BodyIndex, int), int> variants = new Dictionary<(BodyIndex, int), int>();
         readonly Dictionary<BodyIndex, uint> skins = new Dictionary<BodyIndex, uint>();
-        int[] Slots(BodyIndex b) { if (!variants.TryGetValue(b, out var v)) variants[b] = v = new int[8]; return v; }
-        public int GetSkillVariant(BodyIndex body, int slot) => slot >= 0 && slot < 8 ? Slots(body)[slot] : 0;
-        public void SetSkillVariant(BodyIndex body, int slot, int variant) { if (slot >= 0 && slot < 8) Slots(body)[slot] = variant; }
+        public int GetSkillVariant(BodyIndex body, int slot) => variants.TryGetValue((body, slot), out var v) ? v : 0;
+        public void SetSkillVariant(BodyIndex body, int slot, int variant) => variants[(body, slot)] = variant;
         public uint GetSkinIndex(BodyIndex body) => skins.TryGetValue(body, out var s) ? s : 0u;
         public void SetSkinIndex(BodyIndex body, uint skin) => skins[body] = skin;
     }
 
     // A player in the lobby and the run (only the host's local one here).
-    public partial class NetworkUser : NetworkBehaviour
+    public class NetworkUser : NetworkBehaviour
     {
         static readonly List<NetworkUser> localPlayers = new List<NetworkUser>();
         public static readonly ReadOnlyCollection<NetworkUser> readOnlyLocalPlayersList = localPlayers.AsReadOnly();
-        public static readonly ReadOnlyCollection<NetworkUser> readOnlyInstancesList = localPlayers.AsReadOnly();
 
         public BodyIndex bodyIndexPreference = BodyIndex.None;
         public Loadout loadout = new Loadout();
-        public LocalUser localUser;
         public string userName = "Host";
 
-        void Awake() { if (!localPlayers.Contains(this)) localPlayers.Add(this); }
-        void OnDestroy() => localPlayers.Remove(this);
+        void Awake() => localPlayers.Add(this);
 
         // The lobby is told, so character select shows the new survivor.
         public void CallCmdSetBodyPreference(BodyIndex newBodyIndexPreference)
         {
-            if (BodyCatalog.GetBodyPrefab(newBodyIndexPreference) == null) { GameLog.Warning($"no body with index {newBodyIndexPreference}"); return; }
             bodyIndexPreference = newBodyIndexPreference;
-            if (PreGameController.instance != null) PreGameController.instance.OnBodyPreferenceChanged(this);
+            PreGameController.instance.OnBodyPreferenceChanged(this);
         }
-        public CharacterBody GetCurrentBody() => Run.instance != null ? Run.instance.GetUserBody(this) : null;
         public SurvivorDef GetSurvivorPreference() => SurvivorCatalog.FindSurvivorDefFromBody(BodyCatalog.GetBodyPrefab(bodyIndexPreference));
     }
 
     public class LocalUser
     {
         public NetworkUser currentNetworkUser;
-        public int id;
-        public CharacterBody cachedBody => currentNetworkUser != null ? currentNetworkUser.GetCurrentBody() : null;
-        public GameObject cachedBodyObject => cachedBody != null ? cachedBody.gameObject : null;
+        public CharacterBody cachedBody => Run.instance != null ? Run.instance.GetUserBody(currentNetworkUser) : null;
     }
 
     public static class LocalUserManager
     {
-        static readonly List<LocalUser> users = new List<LocalUser>();
-        public static readonly ReadOnlyCollection<LocalUser> readOnlyLocalUsersList = users.AsReadOnly();
-        public static bool isAnyUserSignedIn => users.Count > 0;
-        public static LocalUser GetFirstLocalUser() => users.Count > 0 ? users[0] : null;
-        internal static LocalUser SignIn(NetworkUser user)
-        {
-            var lu = users.FirstOrDefault(u => u.currentNetworkUser == user);
-            if (lu == null) users.Add(lu = new LocalUser { id = users.Count });
-            lu.currentNetworkUser = user;
-            user.localUser = lu;
-            return lu;
-        }
+        static LocalUser first;
+        public static LocalUser GetFirstLocalUser() => first;
+        internal static void SignIn(NetworkUser user) => first = new LocalUser { currentNetworkUser = user };
     }
 
     // Character select: the lobby the host opens; it shows the preferred survivor's display and starts the run.
-    public partial class PreGameController : NetworkBehaviour
+    public class PreGameController : NetworkBehaviour
     {
         public static PreGameController instance;
-        public GameObject display;
-        public SurvivorDef displayedSurvivor;
+        GameObject display;
+        SurvivorDef displayedSurvivor;
 
         void Awake() => instance = this;
         void OnDestroy() { if (instance == this) instance = null; }
@@ -204,15 +140,11 @@ namespace RoR2
         {
             Stubs.Engine.LoadScene();
             NetworkServer.active = true;
-            NetworkUser user = NetworkUser.readOnlyLocalPlayersList.FirstOrDefault();
-            if (user == null)
-            {
-                var u = new GameObject("NetworkUser");
-                DontDestroyOnLoad(u);
-                u.AddComponent<NetworkIdentity>();
-                user = u.AddComponent<NetworkUser>();
-                NetworkServer.Spawn(u);
-            }
+            var u = new GameObject("NetworkUser");
+            DontDestroyOnLoad(u);
+            u.AddComponent<NetworkIdentity>();
+            var user = u.AddComponent<NetworkUser>();
+            NetworkServer.Spawn(u);
             LocalUserManager.SignIn(user);
             var go = new GameObject("PreGameController");
             go.AddComponent<NetworkIdentity>();
@@ -234,12 +166,10 @@ namespace RoR2
             ApplyDisplaySkin(user);
         }
 
-        public ModelSkinController displaySkinController => display != null ? display.GetComponentInChildren<ModelSkinController>() : null;
-
         public void ApplyDisplaySkin(NetworkUser user)
         {
-            var msc = displaySkinController;
-            if (msc != null && msc.skins != null && msc.skins.Length > 0)
+            var msc = display != null ? display.GetComponentInChildren<ModelSkinController>() : null;
+            if (msc != null && msc.skins.Length > 0)
                 msc.ApplySkin((int)Math.Min(user.loadout.GetSkinIndex(user.bodyIndexPreference), (uint)msc.skins.Length - 1));
         }
 
@@ -257,14 +187,9 @@ namespace RoR2
     }
 
     // A run: one stage (a floor), the players' bodies and a few monsters; it feeds the console's held input each step.
-    public partial class Run : NetworkBehaviour
+    public class Run : NetworkBehaviour
     {
         public static Run instance;
-        public GameObject stage;
-        public string stageName = "floor";
-        public int stageClearCount;
-        public float fixedTime => Time.time - startTime;
-        float startTime;
         readonly Dictionary<NetworkUser, CharacterBody> userBodies = new Dictionary<NetworkUser, CharacterBody>();
 
         // What the console holds for the player's input bank (applied every fixed step before the bodies run).
@@ -275,26 +200,23 @@ namespace RoR2
         public static readonly string[] ButtonNames = { "skill1", "skill2", "skill3", "skill4", "jump", "sprint" };
 
         void Awake() => instance = this;
-        void OnDestroy() { if (instance == this) instance = null; }
 
+        // A user without a survivor gets the first one.
         internal void Begin(NetworkUser[] users)
         {
-            startTime = Time.time;
-            stage = new GameObject("Stage");
+            var stage = new GameObject("Stage");
             var floor = new GameObject("Floor") { layer = LayerIndex.world.intVal };
             floor.transform.SetParent(stage.transform, false);
             var box = floor.AddComponent<BoxCollider>();
             box.size = new Vector3(400f, 2f, 400f);
             box.center = new Vector3(0f, -1f, 0f);
-            GameLog.Info($"stage {stageName}: floor 400 x 400, top at y = 0");
+            GameLog.Info("stage floor: floor 400 x 400, top at y = 0");
             foreach (var user in users)
             {
                 var prefab = BodyCatalog.GetBodyPrefab(user.bodyIndexPreference);
                 if (prefab == null)
                 {
-                    var first = SurvivorCatalog.orderedSurvivorDefs.FirstOrDefault();
-                    prefab = first?.bodyPrefab;
-                    if (prefab == null) { GameLog.Error("no survivor to spawn"); continue; }
+                    prefab = SurvivorCatalog.orderedSurvivorDefs.First().bodyPrefab;
                     user.bodyIndexPreference = BodyCatalog.FindBodyIndex(prefab);
                 }
                 userBodies[user] = SpawnPlayer(user, prefab);
@@ -309,20 +231,14 @@ namespace RoR2
             var bodyIndex = BodyCatalog.FindBodyIndex(prefab);
             var go = Instantiate(prefab, Vector3.zero, Quaternion.identity);
             var body = go.GetComponent<CharacterBody>();
-            var team = go.GetComponent<TeamComponent>();
-            if (team != null) team.teamIndex = TeamIndex.Player;
+            go.GetComponent<TeamComponent>().teamIndex = TeamIndex.Player;
             body.isPlayerControlled = true;
             var locator = go.GetComponent<SkillLocator>();
-            if (locator != null)
-            {
-                GenericSkill[] slots = { locator.primary, locator.secondary, locator.utility, locator.special };
-                for (int i = 0; i < slots.Length; i++)
-                    if (slots[i] != null) slots[i].SetSkillVariant(user.loadout.GetSkillVariant(bodyIndex, i));
-            }
+            GenericSkill[] slots = { locator.primary, locator.secondary, locator.utility, locator.special };
+            for (int i = 0; i < slots.Length; i++) slots[i].SetSkillVariant(user.loadout.GetSkillVariant(bodyIndex, i));
             uint skin = user.loadout.GetSkinIndex(bodyIndex);
-            var model = go.GetComponent<ModelLocator>()?.modelTransform;
-            var msc = model != null ? model.GetComponent<ModelSkinController>() : null;
-            if (msc != null && msc.skins != null && skin < msc.skins.Length) msc.ApplySkin((int)skin);
+            var msc = go.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>();
+            if (msc != null) msc.ApplySkin((int)skin);
             body.skinIndex = skin;
             body.RecalculateStats();
             NetworkServer.Spawn(go);
@@ -333,18 +249,14 @@ namespace RoR2
         // A body of the game's catalog on the monster team, facing the first player.
         public CharacterBody SpawnMonster(string bodyName, Vector3 position)
         {
-            var prefab = BodyCatalog.FindBodyPrefab(bodyName);
-            if (prefab == null) { GameLog.Warning($"no body named {bodyName}"); return null; }
             var player = userBodies.Values.FirstOrDefault(b => b != null);
             Vector3 look = player != null ? player.transform.position - position : Vector3.back;
             look.y = 0f;
             var rot = look.sqrMagnitude > 1e-6f ? Quaternion.LookRotation(look.normalized) : Quaternion.identity;
-            var go = Instantiate(prefab, position, rot);
-            var team = go.GetComponent<TeamComponent>();
-            if (team != null) team.teamIndex = TeamIndex.Monster;
+            var go = Instantiate(BodyCatalog.FindBodyPrefab(bodyName), position, rot);
+            go.GetComponent<TeamComponent>().teamIndex = TeamIndex.Monster;
+            go.GetComponent<CharacterDirection>().forward = rot * Vector3.forward;
             var body = go.GetComponent<CharacterBody>();
-            var dir = go.GetComponent<CharacterDirection>();
-            if (dir != null) dir.forward = rot * Vector3.forward;
             body.RecalculateStats();
             NetworkServer.Spawn(go);
             GameLog.Info($"spawned {go.name} (team Monster) at {Vec(position)}");
@@ -352,14 +264,13 @@ namespace RoR2
         }
 
         public CharacterBody GetUserBody(NetworkUser user) => userBodies.TryGetValue(user, out var b) ? b : null;
-        public IEnumerable<CharacterBody> playerBodies => userBodies.Values;
 
         // The console's input, pushed into each player's input bank once per fixed step.
         void FixedUpdate()
         {
             foreach (var body in userBodies.Values)
             {
-                if (body == null || body.inputBank == null) continue;
+                if (body == null) continue;
                 var bank = body.inputBank;
                 bank.skill1.PushState(heldButtons.Contains("skill1"));
                 bank.skill2.PushState(heldButtons.Contains("skill2"));
@@ -382,6 +293,5 @@ namespace RoR2.UI.MainMenu
     {
         public static MainMenuController instance;
         void Awake() => instance = this;
-        void OnDestroy() { if (instance == this) instance = null; }
     }
 }

@@ -6,12 +6,8 @@ namespace RoR2
     public static class Language
     {
         public static readonly Dictionary<string, string> Strings = new Dictionary<string, string>();
-        public static void SetString(string token, string text) { lock (Strings) Strings[token] = text; }
+        public static void SetString(string token, string text) => Strings[token] = text;
         // The text, or the token itself when unknown.
-        public static string GetString(string token)
-        {
-            if (token == null) return null;
-            lock (Strings) return Strings.TryGetValue(token, out var text) ? text : token;
-        }
+        public static string GetString(string token) => token != null && Strings.TryGetValue(token, out var text) ? text : token;
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for RoR2's model side of a body: model locator, character model, skins, hurtboxes and camera parameters.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -10,8 +9,6 @@ namespace RoR2
     public class ModelLocator : MonoBehaviour
     {
         public Transform modelTransform, modelBaseTransform;
-        public bool autoUpdateModelTransform = true, dontDetatchFromParent = true, noCorpse, dontReleaseModelOnDeath;
-        public GameObject modelObject => modelTransform ? modelTransform.gameObject : null;
     }
 
     public class CharacterModel : MonoBehaviour
@@ -22,13 +19,12 @@ namespace RoR2
             public Renderer renderer;
             public Material defaultMaterial;
             public ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays, hideOnDeath;
+            public bool ignoreOverlays;
         }
 
         public CharacterBody body;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
         public SkinnedMeshRenderer mainSkinnedMeshRenderer;
-        public bool autoPopulateLightInfos = true;
     }
 
     public class SkinDefParams : ScriptableObject
@@ -42,51 +38,21 @@ namespace RoR2
         public Sprite icon;
         public GameObject rootObject;
         public SkinDefParams skinDefParams;
-        public SkinDef[] baseSkins = new SkinDef[0];
-        public int skinIndex;
 
-        // Path of t below root ("" for root itself), or null when t is not under it.
-        private static string PathUnder(Transform root, Transform t)
-        {
-            var parts = new List<string>();
-            for (; t != null; t = t.parent)
-            {
-                if (t == root) { parts.Reverse(); return string.Join("/", parts); }
-                parts.Add(t.name);
-            }
-            return null;
-        }
-
-        // The renderer in modelObject that sits where `r` sits under rootObject (same path, same index among its
-        // renderers); by name when r is not under rootObject.
-        private Renderer Counterpart(GameObject modelObject, Renderer r)
-        {
-            string path = rootObject ? PathUnder(rootObject.transform, r.transform) : null;
-            Transform at = path == null ? null : path.Length == 0 ? modelObject.transform : modelObject.transform.Find(path);
-            if (at == null)
-                at = modelObject.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == r.transform.name);
-            if (at == null) return null;
-            var mine = r.GetComponents<Renderer>();
-            var theirs = at.GetComponents<Renderer>();
-            int i = Array.IndexOf(mine, r);
-            return i >= 0 && i < theirs.Length ? theirs[i] : theirs.FirstOrDefault();
-        }
-
-        // Each renderer info's material goes onto the renderer at the same relative path under modelObject,
-        // and into that model's CharacterModel renderer infos.
+        // Each renderer info's material goes onto the renderer at the same relative path (and the same index among
+        // that object's renderers) under modelObject, and into that model's CharacterModel renderer infos.
         public void Apply(GameObject modelObject)
         {
-            if (!modelObject) return;
-            foreach (var b in baseSkins ?? new SkinDef[0]) if (b && b != this) b.Apply(modelObject);
-            if (!skinDefParams || skinDefParams.rendererInfos == null) return;
             var cm = modelObject.GetComponent<CharacterModel>();
             foreach (var info in skinDefParams.rendererInfos)
             {
-                if (!info.renderer) continue;
-                Renderer target = Counterpart(modelObject, info.renderer);
-                if (!target) continue;
+                var parts = new List<string>();
+                for (var t = info.renderer.transform; t != rootObject.transform; t = t.parent) parts.Insert(0, t.name);
+                var at = parts.Count == 0 ? modelObject.transform : modelObject.transform.Find(string.Join("/", parts));
+                if (!at) continue;
+                var target = at.GetComponents<Renderer>()[Array.IndexOf(info.renderer.GetComponents<Renderer>(), info.renderer)];
                 target.sharedMaterial = info.defaultMaterial;
-                if (!cm || cm.baseRendererInfos == null) continue;
+                if (!cm) continue;
                 for (int i = 0; i < cm.baseRendererInfos.Length; i++)
                     if (cm.baseRendererInfos[i].renderer == target)
                     {
@@ -101,30 +67,20 @@ namespace RoR2
     public class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = new SkinDef[0];
-        public CharacterModel characterModel;
         public int currentSkinIndex = -1;
 
-        private CharacterBody Body
-        {
-            get
-            {
-                var cm = characterModel ? characterModel : GetComponent<CharacterModel>();
-                if (cm && cm.body) return cm.body;
-                var b = GetComponentInParent<CharacterBody>();
-                return b ? b : null;
-            }
-        }
+        private CharacterBody Body { get { var cm = GetComponent<CharacterModel>(); return cm && cm.body ? cm.body : GetComponentInParent<CharacterBody>(); } }
 
         // A body's model shows the body's skin from the start.
         private void Start()
         {
             var b = Body;
-            if (b && currentSkinIndex != (int)b.skinIndex && skins != null && b.skinIndex < skins.Length) ApplySkin((int)b.skinIndex);
+            if (b && currentSkinIndex != (int)b.skinIndex && b.skinIndex < skins.Length) ApplySkin((int)b.skinIndex);
         }
 
         public void ApplySkin(int skinIndex)
         {
-            if (skins == null || skinIndex < 0 || skinIndex >= skins.Length || !skins[skinIndex]) return;
+            if (skinIndex < 0 || skinIndex >= skins.Length) return;
             skins[skinIndex].Apply(gameObject);
             currentSkinIndex = skinIndex;
             var b = Body;
@@ -139,29 +95,15 @@ namespace RoR2
         public HurtBox[] hurtBoxes = new HurtBox[0];
         public HurtBox mainHurtBox;
         public int bullseyeCount;
-        public void SetHurtboxesActive(bool active) { foreach (var h in hurtBoxes) if (h) h.gameObject.SetActive(active); }
     }
 
     public class HurtBox : MonoBehaviour
     {
-        public enum DamageModifier { Normal, SniperTarget, Weak, Barrier }
         public HealthComponent healthComponent;
         public bool isBullseye, isSniperTarget;
         public HurtBoxGroup hurtBoxGroup;
         public int indexInGroup = -1;
-        public DamageModifier damageModifier;
-        public Collider collider => GetComponent<Collider>();
-        public TeamIndex teamIndex
-        {
-            get
-            {
-                if (!healthComponent) return TeamIndex.None;
-                var b = healthComponent.body;
-                var t = b ? b.teamComponent : healthComponent.GetComponent<TeamComponent>();
-                return t ? t.teamIndex : TeamIndex.None;
-            }
-        }
-        public Vector3 center => collider ? collider.bounds.center : transform.position;
+        public TeamIndex teamIndex => TeamComponent.GetObjectTeam(healthComponent ? healthComponent.gameObject : null);
     }
 
     [Serializable]
@@ -173,15 +115,11 @@ namespace RoR2
 
     public class CharacterCameraParams : ScriptableObject
     {
-        public CharacterCameraParamsData data = new CharacterCameraParamsData
-        {
-            minPitch = -70f, maxPitch = 70f, wallCushion = 0.1f, pivotVerticalOffset = 1.6f, idealLocalCameraPos = new Vector3(0f, 0f, -10f),
-        };
+        public CharacterCameraParamsData data;
     }
 
     public class CameraTargetParams : MonoBehaviour
     {
         public CharacterCameraParams cameraParams;
-        public Transform cameraPivotTransform;
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for RoR2's projectiles (RoR2.Projectile): firing, flight under gravity, impacts, impact explosions, ghosts and the catalog.
-using System.Collections.Generic;
-using BepInEx.Logging;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -9,7 +7,7 @@ namespace RoR2.Projectile
     public struct ProjectileImpactInfo
     {
         public Collider collider;
-        public Vector3 estimatedPointOfImpact, estimatedImpactNormal;
+        public Vector3 estimatedPointOfImpact;
     }
 
     public interface IProjectileImpactBehavior
@@ -19,68 +17,34 @@ namespace RoR2.Projectile
 
     public struct FireProjectileInfo
     {
-        public GameObject projectilePrefab, owner, target;
+        public GameObject projectilePrefab, owner;
         public Vector3 position;
         public Quaternion rotation;
         public float damage, force;
         public bool crit;
-        public DamageColorIndex damageColorIndex;
-        public DamageTypeCombo? damageTypeOverride;
-        public ProcChainMask procChainMask;
-        public bool useSpeedOverride;
-        private float speed;
-        // Setting a speed turns the override on; -1 when none is set.
-        public float speedOverride
-        {
-            get => useSpeedOverride ? speed : -1f;
-            set { speed = value; useSpeedOverride = value >= 0f; }
-        }
+        // Used when above 0.
+        public float speedOverride;
     }
 
     public partial class ProjectileManager
     {
-        static readonly ManualLogSource log = new ManualLogSource("RoR2");
         public static ProjectileManager instance { get; } = new ProjectileManager();
 
         // Instantiates the prefab, hands it its owner, team, damage and speed, and spawns it on the host.
         public GameObject FireProjectile(FireProjectileInfo info)
         {
-            if (info.projectilePrefab == null) { log.LogWarning("FireProjectile: no projectile prefab"); return null; }
-            Quaternion rot = info.rotation.x == 0f && info.rotation.y == 0f && info.rotation.z == 0f && info.rotation.w == 0f
-                ? Quaternion.identity : info.rotation;
-            GameObject go = Object.Instantiate(info.projectilePrefab, info.position, rot);
+            GameObject go = Object.Instantiate(info.projectilePrefab, info.position, info.rotation);
             var controller = go.GetComponent<ProjectileController>();
-            if (controller)
-            {
-                controller.owner = info.owner;
-                controller.target = info.target;
-                controller.procChainMask = info.procChainMask;
-            }
+            if (controller) controller.owner = info.owner;
             var filter = go.GetComponent<TeamFilter>();
-            if (filter)
-            {
-                var team = info.owner ? info.owner.GetComponent<TeamComponent>() : null;
-                filter.teamIndex = team ? team.teamIndex : TeamIndex.None;
-            }
+            if (filter) filter.teamIndex = TeamComponent.GetObjectTeam(info.owner);
             var damage = go.GetComponent<ProjectileDamage>();
-            if (damage)
-            {
-                damage.damage = info.damage;
-                damage.crit = info.crit;
-                damage.force = info.force;
-                damage.damageColorIndex = info.damageColorIndex;
-                if (info.damageTypeOverride.HasValue) damage.damageType = info.damageTypeOverride.Value;
-            }
+            if (damage) { damage.damage = info.damage; damage.crit = info.crit; damage.force = info.force; }
             var simple = go.GetComponent<ProjectileSimple>();
-            if (simple && info.useSpeedOverride && info.speedOverride > 0f) simple.desiredForwardSpeed = info.speedOverride;
+            if (simple && info.speedOverride > 0f) simple.desiredForwardSpeed = info.speedOverride;
             if (NetworkServer.active && go.GetComponent<NetworkIdentity>()) NetworkServer.Spawn(go);
             return go;
         }
-
-        public GameObject FireProjectile(GameObject prefab, Vector3 position, Quaternion rotation, GameObject owner, float damage, float force,
-            bool crit, DamageColorIndex damageColorIndex = DamageColorIndex.Default, GameObject target = null, float speedOverride = -1f) =>
-            FireProjectile(new FireProjectileInfo { projectilePrefab = prefab, position = position, rotation = rotation, owner = owner,
-                damage = damage, force = force, crit = crit, damageColorIndex = damageColorIndex, target = target, speedOverride = speedOverride });
     }
 
     // Flies the projectile: each FixedUpdate its rigidbody velocity (plus gravity when useGravity) moves it, sweeping its own
@@ -89,54 +53,35 @@ namespace RoR2.Projectile
     // impact rests where it hit.
     public partial class ProjectileController : NetworkBehaviour
     {
-        public GameObject ghostPrefab;
-        public GameObject owner, target;
-        public float procCoefficient = 1f;
-        public string startSound;
-        public int catalogIndex = -1;
-        public ProcChainMask procChainMask;
-        public ProjectileGhostController ghost;
-        private Vector3 ownVelocity;
+        public GameObject ghostPrefab, owner;
+        private ProjectileGhostController ghost;
         private bool resting;
-
-        public TeamFilter teamFilter => GetComponent<TeamFilter>();
-        public Vector3 velocity
-        {
-            get { var rb = GetComponent<Rigidbody>(); return rb ? rb.velocity : ownVelocity; }
-            set { var rb = GetComponent<Rigidbody>(); if (rb) rb.velocity = value; else ownVelocity = value; }
-        }
 
         private void Start()
         {
-            if (ghostPrefab)
-            {
-                GameObject g = Instantiate(ghostPrefab, transform.position, transform.rotation);
-                ghost = g.GetComponent<ProjectileGhostController>() ?? g.AddComponent<ProjectileGhostController>();
-                ghost.authorityTransform = transform;
-            }
-            if (!string.IsNullOrEmpty(startSound)) Util.PlaySound(startSound, gameObject);
+            if (!ghostPrefab) return;
+            GameObject g = Instantiate(ghostPrefab, transform.position, transform.rotation);
+            ghost = g.GetComponent<ProjectileGhostController>() ?? g.AddComponent<ProjectileGhostController>();
+            ghost.authorityTransform = transform;
         }
 
         private void FixedUpdate()
         {
-            if (resting) return;
             var rb = GetComponent<Rigidbody>();
-            if (rb && rb.isKinematic) return;
+            if (resting || rb.isKinematic) return;
             float dt = Time.fixedDeltaTime;
-            Vector3 v = velocity;
-            if (rb && rb.useGravity) v += Physics.gravity * dt;
-            velocity = v;
-            Vector3 from = transform.position, step = v * dt;
+            if (rb.useGravity) rb.velocity += Physics.gravity * dt;
+            Vector3 from = transform.position, step = rb.velocity * dt;
             float dist = step.magnitude;
             if (dist < 1e-6f) return;
             Vector3 dir = step / dist;
             if (!Sweep(from, dir, dist, out RaycastHit hit)) { transform.position = from + step; return; }
             transform.position = from + dir * hit.distance;
             resting = true;
-            var info = new ProjectileImpactInfo { collider = hit.collider, estimatedPointOfImpact = hit.point, estimatedImpactNormal = hit.normal };
+            var info = new ProjectileImpactInfo { collider = hit.collider, estimatedPointOfImpact = hit.point };
             foreach (var b in GetComponents<IProjectileImpactBehavior>())
                 if (!(b is Object o) || o) b.OnProjectileImpact(info);
-            if (this) velocity = Vector3.zero;
+            if (this) rb.velocity = Vector3.zero;
         }
 
         private bool Sweep(Vector3 from, Vector3 dir, float dist, out RaycastHit best)
@@ -149,11 +94,10 @@ namespace RoR2.Projectile
                 Vector3 s = transform.lossyScale;
                 radius = sphere.radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
             }
-            TeamFilter filter = teamFilter;
+            TeamFilter filter = GetComponent<TeamFilter>();
             TeamIndex team = filter ? filter.teamIndex : TeamIndex.None;
-            int mask = LayerIndex.world.mask | LayerIndex.entityPrecise.mask;
             bool found = false;
-            foreach (RaycastHit h in Physics.SphereCastAll(from, radius, dir, dist, mask, QueryTriggerInteraction.Collide))
+            foreach (RaycastHit h in Physics.SphereCastAll(from, radius, dir, dist, LayerIndex.world.mask | LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide))
             {
                 if (found && h.distance >= best.distance) continue;
                 Transform t = h.collider.transform;
@@ -190,29 +134,17 @@ namespace RoR2.Projectile
         }
     }
 
-    // Launches forward at desiredForwardSpeed on Start (every step when updateAfterFiring); destroyed after lifetime.
+    // Launches forward at desiredForwardSpeed on Start; destroyed after lifetime.
     public partial class ProjectileSimple : MonoBehaviour
     {
         public float desiredForwardSpeed;
         public float lifetime = 5f;
-        public bool updateAfterFiring;
-        // No velocity curve in the stand-in: the speed stays desiredForwardSpeed.
-        public bool enableVelocityOverLifetime;
         private float age;
 
-        private void Start() => Launch();
-
-        private void Launch()
-        {
-            var controller = GetComponent<ProjectileController>();
-            Vector3 v = transform.forward * desiredForwardSpeed;
-            if (controller) controller.velocity = v;
-            else { var rb = GetComponent<Rigidbody>(); if (rb) rb.velocity = v; }
-        }
+        private void Start() => GetComponent<Rigidbody>().velocity = transform.forward * desiredForwardSpeed;
 
         private void FixedUpdate()
         {
-            if (updateAfterFiring) Launch();
             age += Time.fixedDeltaTime;
             if (lifetime > 0f && age > lifetime) Destroy(gameObject);
         }
@@ -223,7 +155,6 @@ namespace RoR2.Projectile
         public float damage, force;
         public bool crit;
         public DamageTypeCombo damageType;
-        public DamageColorIndex damageColorIndex;
     }
 
     public partial class TeamFilter : MonoBehaviour
@@ -231,101 +162,58 @@ namespace RoR2.Projectile
         public TeamIndex teamIndex = TeamIndex.None;
     }
 
-    // A blast from the projectile's damage (× blastDamageCoefficient) for its owner's team, an effect, then the projectile goes.
-    public partial class ProjectileExplosion : MonoBehaviour
+    // Explodes on impact (world when destroyOnWorld, an entity when destroyOnEnemy) or when its lifetime runs out
+    // (lifetime <= 0: never): a blast from the projectile's damage (× blastDamageCoefficient) for its owner's team,
+    // impactEffect, then the projectile goes. No timer after impact in the stand-in.
+    public partial class ProjectileImpactExplosion : MonoBehaviour, IProjectileImpactBehavior
     {
         public float blastRadius, blastDamageCoefficient = 1f, blastProcCoefficient = 1f;
         public Vector3 bonusBlastForce;
         public BlastAttack.FalloffModel falloffModel = BlastAttack.FalloffModel.Linear;
-        public GameObject explosionEffect;
-        protected bool detonated;
+        public GameObject impactEffect;
+        public bool destroyOnWorld, destroyOnEnemy, timerAfterImpact;
+        public float lifetime;
+        private float age;
+        private bool detonated;
 
-        protected virtual GameObject Effect => explosionEffect;
-
-        public void Detonate()
+        private void Detonate()
         {
             if (detonated) return;
             detonated = true;
-            DetonateServer();
-            if (Effect) EffectManager.SpawnEffect(Effect, new EffectData { origin = transform.position, scale = blastRadius }, true);
+            var damage = GetComponent<ProjectileDamage>();
+            if (damage != null && blastRadius > 0f)
+            {
+                var controller = GetComponent<ProjectileController>();
+                var filter = GetComponent<TeamFilter>();
+                new BlastAttack
+                {
+                    attacker = controller ? controller.owner : null, inflictor = gameObject, teamIndex = filter ? filter.teamIndex : TeamIndex.None,
+                    position = transform.position, radius = blastRadius, baseDamage = damage.damage * blastDamageCoefficient,
+                    baseForce = damage.force, bonusForce = bonusBlastForce, crit = damage.crit, damageType = damage.damageType,
+                    procCoefficient = blastProcCoefficient, falloffModel = falloffModel,
+                }.Fire();
+            }
+            if (impactEffect) EffectManager.SpawnEffect(impactEffect, new EffectData { origin = transform.position, scale = blastRadius }, true);
             Destroy(gameObject);
         }
 
-        protected virtual BlastAttack.Result DetonateServer()
-        {
-            var damage = GetComponent<ProjectileDamage>();
-            if (damage == null || blastRadius <= 0f) return new BlastAttack.Result { hitPoints = new BlastAttack.HitPoint[0] };
-            var controller = GetComponent<ProjectileController>();
-            var filter = GetComponent<TeamFilter>();
-            return new BlastAttack
-            {
-                attacker = controller ? controller.owner : null,
-                inflictor = gameObject,
-                teamIndex = filter ? filter.teamIndex : TeamIndex.None,
-                position = transform.position,
-                radius = blastRadius,
-                baseDamage = damage.damage * blastDamageCoefficient,
-                baseForce = damage.force,
-                bonusForce = bonusBlastForce,
-                crit = damage.crit,
-                damageType = damage.damageType,
-                damageColorIndex = damage.damageColorIndex,
-                procCoefficient = blastProcCoefficient * (controller ? controller.procCoefficient : 1f),
-                procChainMask = controller ? controller.procChainMask : default,
-                falloffModel = falloffModel,
-                attackerFiltering = AttackerFiltering.Default,
-            }.Fire();
-        }
-    }
-
-    // Explodes on impact (world when destroyOnWorld, an entity when destroyOnEnemy), or lifetimeAfterImpact after one when
-    // timerAfterImpact, or when its lifetime runs out (lifetime <= 0: never). Shows impactEffect (else explosionEffect).
-    public partial class ProjectileImpactExplosion : ProjectileExplosion, IProjectileImpactBehavior
-    {
-        public GameObject impactEffect;
-        public bool destroyOnWorld, destroyOnEnemy;
-        public float lifetime, lifetimeAfterImpact;
-        public bool timerAfterImpact;
-        private float age, ageAfterImpact;
-        private bool impacted;
-
-        protected override GameObject Effect => impactEffect ? impactEffect : explosionEffect;
-
         public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
         {
-            if (detonated) return;
             bool entity = impactInfo.collider && impactInfo.collider.GetComponent<HurtBox>();
-            if (entity ? destroyOnEnemy : destroyOnWorld) { Detonate(); return; }
-            if (timerAfterImpact) impacted = true;
+            if (entity ? destroyOnEnemy : destroyOnWorld) Detonate();
         }
 
         private void FixedUpdate()
         {
             if (detonated) return;
             age += Time.fixedDeltaTime;
-            if (impacted) ageAfterImpact += Time.fixedDeltaTime;
-            if (impacted && ageAfterImpact >= lifetimeAfterImpact || lifetime > 0f && age >= lifetime) Detonate();
+            if (lifetime > 0f && age >= lifetime) Detonate();
         }
     }
 
     public static partial class ProjectileCatalog
     {
-        private static readonly List<GameObject> prefabs = new List<GameObject>();
-        public static int count => prefabs.Count;
-        public static int projectilePrefabCount => prefabs.Count;
-
-        // Adds the prefab (once) and stamps its index on its ProjectileController.
-        public static int Register(GameObject prefab)
-        {
-            if (prefab == null) return -1;
-            int i = prefabs.IndexOf(prefab);
-            if (i < 0) { i = prefabs.Count; prefabs.Add(prefab); }
-            var controller = prefab.GetComponent<ProjectileController>();
-            if (controller) controller.catalogIndex = i;
-            return i;
-        }
-        public static GameObject GetProjectilePrefab(int index) => index >= 0 && index < prefabs.Count ? prefabs[index] : null;
-        public static int GetProjectileIndex(GameObject prefab) => prefabs.IndexOf(prefab);
-        public static int FindProjectileIndex(string name) => prefabs.FindIndex(p => p && p.name == name);
+        // The game's projectile catalog: nothing looks projectiles up in the stand-in.
+        public static void Register(GameObject prefab) { }
     }
 }

@@ -9,8 +9,6 @@ using Stubs;
 namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
 
     public class Object
     {
@@ -20,7 +18,6 @@ namespace UnityEngine
         private readonly int id = ++nextId;
 
         public virtual string name { get => objectName; set => objectName = value; }
-        public int GetInstanceID() => id;
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => id;
         public override string ToString() => $"{name} ({GetType().FullName})";
@@ -34,15 +31,11 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, false, position, rotation);
-        public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, false, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, position, rotation);
 
-        private static Object Clone(Object original, Transform parent, bool stays, Vector3? pos, Quaternion? rot)
+        private static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -55,63 +48,45 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject dst = Engine.CloneTree(src, map);
             dst.name = src.name + "(Clone)";
-            if (parent != null)
-            {
-                dst.transform.SetParent(parent, stays);
-                if (!stays && pos == null) { dst.transform.localPosition = src.transform.localPosition; dst.transform.localRotation = src.transform.localRotation; }
-            }
-            else { dst.transform.localPosition = src.transform.position; dst.transform.localRotation = src.transform.rotation; }
-            if (pos != null) dst.transform.SetPositionAndRotation(pos.Value, rot.Value);
+            Transform d = dst.transform, s = src.transform;
+            if (parent != null) { d.SetParent(parent, false); d.localPosition = s.localPosition; d.localRotation = s.localRotation; }
+            else { d.localPosition = s.position; d.localRotation = s.rotation; }
+            if (pos != null) d.SetPositionAndRotation(pos.Value, rot.Value);
             Engine.Activate(dst);
             return original is Component ? map[original] : dst;
         }
 
-        public static void Destroy(Object o) => Destroy(o, 0f);
-        public static void Destroy(Object o, float t)
-        {
-            if (o == null) return;
-            Engine.ScheduleDestroy(o, Time.time + t);
-        }
-        public static void DestroyImmediate(Object o) => DestroyImmediate(o, false);
-        public static void DestroyImmediate(Object o, bool allowDestroyingAssets) { if (o != null) Engine.DestroyNow(o); }
+        public static void Destroy(Object o, float t = 0f) { if (o != null) Engine.doomed.Add((o, Time.time + t)); }
+        public static void DestroyImmediate(Object o, bool allowDestroyingAssets = false) { if (o != null) Engine.DestroyNow(o); }
         public static void DontDestroyOnLoad(Object o)
         {
             GameObject g = o as GameObject ?? (o as Component)?.gameObject;
             if (g != null) g.transform.root.gameObject.dontDestroy = true;
         }
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object =>
-            Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().Where(c => c).ToArray();
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type t) => (ScriptableObject)Activator.CreateInstance(t, true);
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 
     public sealed class GameObject : Object
     {
-        internal readonly List<Component> components = new List<Component>();
+        internal readonly List<Component> components = new();
         internal bool prefab, dontDestroy;
         [SerializeField] private bool active = true;
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] types) : this(name, false) { foreach (var t in types) AddComponent(t); }
-        internal GameObject(string name, bool clone)
+        public GameObject(string name)
         {
             this.name = name;
             prefab = Engine.BuildingAssets;
-            var t = new Transform();
-            Attach(t);
-            Engine.Register(this);
+            Attach(new Transform());
+            Engine.objects.Add(this);
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         // A prefab (a clone kept out of the scene, or an asset) gets no messages, nor does anything under it.
@@ -122,8 +97,7 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (value == active) return;
-            bool was = activeInHierarchy;
-            if (!value) { if (was) Engine.Deactivate(this); active = false; }
+            if (!value) { if (activeInHierarchy) Engine.Deactivate(this); active = false; }
             else { active = true; if (activeInHierarchy) Engine.Activate(this); }
         }
 
@@ -132,36 +106,20 @@ namespace UnityEngine
         {
             var c = (Component)Activator.CreateInstance(t, true);
             Attach(c);
-            if (c is Behaviour b) { Engine.Track(b); if (activeInHierarchy && inScene) Engine.Wake(b); }
+            if (c is Behaviour b) { Engine.behaviours.Add(b); if (activeInHierarchy && inScene) Engine.Wake(b); }
             return c;
         }
 
         public T GetComponent<T>() { foreach (var c in components) if (c is T t && !c.destroyed) return t; return default; }
-        public Component GetComponent(Type t) { foreach (var c in components) if (t.IsInstanceOfType(c) && !c.destroyed) return c; return null; }
-        public bool TryGetComponent<T>(out T c) { c = GetComponent<T>(); return c != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            var list = new List<T>();
-            Collect(this, includeInactive, list);
+            if (!includeInactive && !activeInHierarchy) return new T[0];
+            var list = new List<T>(GetComponents<T>());
+            foreach (Transform c in transform) list.AddRange(c.gameObject.GetComponentsInChildren<T>(includeInactive));
             return list.ToArray();
         }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        private static void Collect<T>(GameObject g, bool inactive, List<T> list)
-        {
-            if (!inactive && !g.activeInHierarchy) return;
-            list.AddRange(g.GetComponents<T>());
-            foreach (Transform c in g.transform) Collect(c.gameObject, inactive, list);
-        }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
-            return default;
-        }
-        public bool CompareTag(string t) => tag == t;
-        public static GameObject Find(string name) => Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     }
 
     public class Component : Object
@@ -170,103 +128,57 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type t) => go.GetComponent(t);
-        public bool TryGetComponent<T>(out T c) => go.TryGetComponent(out c);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transform; t != null; t = t.parent) { var c = t.GetComponent<T>(); if (c != null) return c; }
+            return default;
+        }
     }
 
-    public class Behaviour : Component
-    {
-        [SerializeField] private bool behaviourEnabled = true;
-        internal bool awoken, started, live;
-        public bool enabled
-        {
-            get => behaviourEnabled;
-            set
-            {
-                if (value == behaviourEnabled) return;
-                behaviourEnabled = value;
-                if (!awoken || !go.activeInHierarchy || !go.inScene) return;
-                if (value) Engine.Enable(this); else Engine.Disable(this);
-            }
-        }
-        public bool isActiveAndEnabled => live;
-    }
+    public class Behaviour : Component { internal bool awoken, started, live; }
 
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal readonly Stack<IEnumerator> stack = new();
         internal object wait;
         internal bool done;
     }
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
+    // Enumerated by the coroutine until its time has passed.
+    public sealed class WaitForSecondsRealtime : IEnumerator
     {
         private readonly float until;
         public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
+        public object Current => null;
+        public bool MoveNext() => Time.realtimeSinceStartup < until;
+        public void Reset() { }
     }
 
     public static class Time
     {
         // Advanced by the stand-in player loop in fixed steps, without sleeping.
         public static float time { get; internal set; }
-        public static float deltaTime => fixedDeltaTime * timeScale;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float unscaledTime => realtimeSinceStartup;
-        public static float unscaledDeltaTime => fixedDeltaTime;
+        public static float deltaTime => fixedDeltaTime;
+        public static float fixedDeltaTime { get; } = 0.02f;
         public static float realtimeSinceStartup { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 
     public static class Debug
     {
-        public static void Log(object m) => Console.WriteLine("[Info   : Unity Log] " + m);
         public static void LogWarning(object m) => Console.WriteLine("[Warning: Unity Log] " + m);
         public static void LogError(object m) => Console.WriteLine("[Error  : Unity Log] " + m);
-        public static void LogException(Exception e) => LogError(e);
-    }
-
-    public static class Application
-    {
-        public static bool isPlaying => true;
-        public static bool isBatchMode => true;
-        public static string version => "1.0";
     }
 }
 
@@ -279,31 +191,25 @@ namespace Stubs
     public static class Engine
     {
         public const float Step = 0.02f;
+        internal const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         // While set, new game objects are assets (prefabs) kept out of the scene.
         public static bool BuildingAssets;
-        public static event Action BeforeGUI, AfterGUI, AfterStep;
+        public static event Action BeforeGUI, AfterGUI;
 
-        private static readonly List<GameObject> objects = new List<GameObject>();
-        private static readonly List<Behaviour> behaviours = new List<Behaviour>();
-        private static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        private static readonly List<(Object o, float at)> doomed = new List<(Object, float)>();
-        private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        internal static readonly List<GameObject> objects = new();
+        internal static readonly List<Behaviour> behaviours = new();
+        private static readonly List<Coroutine> coroutines = new();
+        internal static readonly List<(Object o, float at)> doomed = new();
+        private static readonly Dictionary<(Type, string), MethodInfo> messages = new();
 
-        internal static void Register(GameObject g) => objects.Add(g);
-        internal static void Track(Behaviour b) => behaviours.Add(b);
-        public static IEnumerable<GameObject> SceneObjects() => objects.Where(g => g.inScene).ToArray();
 
         private static MethodInfo Message(Type t, string name)
         {
             if (messages.TryGetValue((t, name), out var m)) return m;
-            for (Type k = t; k != null && k != typeof(MonoBehaviour) && k != typeof(Behaviour); k = k.BaseType)
-            {
-                m = k.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (m != null) break;
-            }
+            for (Type k = t; m == null && k != null && k != typeof(MonoBehaviour) && k != typeof(Behaviour); k = k.BaseType)
+                m = k.GetMethod(name, Declared, null, Type.EmptyTypes, null);
             return messages[(t, name)] = m;
         }
-        public static bool Has(Behaviour b, string name) => Message(b.GetType(), name) != null;
         public static void Send(Behaviour b, string name)
         {
             var m = Message(b.GetType(), name);
@@ -320,7 +226,7 @@ namespace Stubs
         {
             if (b.destroyed) return;
             if (!b.awoken) { b.awoken = true; Send(b, "Awake"); }
-            if (b.enabled && !b.destroyed && b.go.activeInHierarchy) Enable(b);
+            if (!b.destroyed && b.go.activeInHierarchy) Enable(b);
         }
         internal static void Enable(Behaviour b) { if (b.live) return; b.live = true; Send(b, "OnEnable"); }
         internal static void Disable(Behaviour b) { if (!b.live) return; b.live = false; Send(b, "OnDisable"); }
@@ -347,7 +253,7 @@ namespace Stubs
         }
         private static GameObject Copy(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
         {
-            var dst = new GameObject(src.name, true) { layer = src.layer, tag = src.tag };
+            var dst = new GameObject(src.name) { layer = src.layer, tag = src.tag };
             map[src] = dst;
             map[src.transform] = dst.transform;
             dst.transform.localPosition = src.transform.localPosition;
@@ -359,7 +265,7 @@ namespace Stubs
                 if (c is Transform || c.destroyed) continue;
                 var n = (Component)Activator.CreateInstance(c.GetType(), true);
                 dst.Attach(n);
-                if (n is Behaviour b) Track(b);
+                if (n is Behaviour b) behaviours.Add(b);
                 map[c] = n;
                 pairs.Add((c, n));
             }
@@ -371,21 +277,18 @@ namespace Stubs
         // A copy of the hierarchy that stays out of the scene (prefab): nothing under it gets messages.
         public static GameObject ClonePrefab(GameObject original)
         {
-            var map = new Dictionary<Object, Object>();
             bool was = BuildingAssets;
             BuildingAssets = true;
             try
             {
-                GameObject g = CloneTree(original, map);
+                GameObject g = CloneTree(original, new());
                 g.transform.localPosition = original.transform.position;
                 g.transform.localRotation = original.transform.rotation;
                 return g;
             }
             finally { BuildingAssets = was; }
         }
-        public static bool IsPrefab(GameObject g) => g != null && !g.inScene;
 
-        internal static void ScheduleDestroy(Object o, float at) => doomed.Add((o, at));
         internal static void DestroyNow(Object o)
         {
             if (o.destroyed) return;
@@ -396,7 +299,7 @@ namespace Stubs
                 g.transform.SetParent(null, false);
                 g.transform.destroyed = g.destroyed = true;
             }
-            else if (o is Transform) DestroyNow(((Transform)o).gameObject);
+            else if (o is Transform tr) DestroyNow(tr.gameObject);
             else if (o is Component c)
             {
                 if (c is Behaviour b)
@@ -435,16 +338,7 @@ namespace Stubs
             return c;
         }
         internal static void StopCoroutines(MonoBehaviour owner) { foreach (var c in coroutines) if (c.owner == (object)owner) c.done = true; }
-        private static bool Waiting(Coroutine c)
-        {
-            switch (c.wait)
-            {
-                case null: return false;
-                case float until: return Time.time < until - 1e-4f;
-                case Coroutine other: return !other.done;
-                default: return false;
-            }
-        }
+        private static bool Waiting(Coroutine c) => c.wait is float until ? Time.time < until - 1e-4f : c.wait is Coroutine other && !other.done;
         private static void Advance(Coroutine c)
         {
             if (c.done || c.owner == null || !c.owner.gameObject.activeInHierarchy) { c.done = true; return; }
@@ -460,7 +354,7 @@ namespace Stubs
                 object y = e.Current;
                 if (y is WaitForSeconds w) { c.wait = Time.time + w.seconds; return; }
                 if (y is Coroutine other) { c.wait = other; return; }
-                if (y is IEnumerator inner) { c.stack.Push(inner); if (inner is CustomYieldInstruction) { if (!inner.MoveNext()) c.stack.Pop(); return; } continue; }
+                if (y is IEnumerator inner) { c.stack.Push(inner); if (inner is WaitForSecondsRealtime) { if (!inner.MoveNext()) c.stack.Pop(); return; } continue; }
                 return;
             }
             c.done = true;
@@ -469,7 +363,7 @@ namespace Stubs
         private static void Each(string message)
         {
             foreach (var b in behaviours.ToArray())
-                if (b.live && !b.destroyed && b.started && b.go.inScene && Has(b, message)) Send(b, message);
+                if (b.live && !b.destroyed && b.started && b.go.inScene) Send(b, message);
         }
         private static void Starts()
         {
@@ -480,7 +374,7 @@ namespace Stubs
         // One frame: time advances by one fixed step, then FixedUpdate, coroutines, Update, LateUpdate, OnGUI, destroys.
         public static void Tick()
         {
-            Time.time += Step * Time.timeScale;
+            Time.time += Step;
             Time.realtimeSinceStartup += Step;
             Time.frameCount++;
             Starts();
@@ -494,7 +388,6 @@ namespace Stubs
             Each("OnGUI");
             AfterGUI?.Invoke();
             FlushDestroys();
-            AfterStep?.Invoke();
         }
         public static void Run(float seconds)
         {
@@ -503,19 +396,18 @@ namespace Stubs
         }
     }
 
-    // Unity's serialization rules for Instantiate: public or [SerializeField] fields, not readonly, static or delegates;
-    // arrays, lists, structs and [Serializable] classes copied element by element; references into the copied
-    // hierarchy pointed at their copies.
+    // Instantiate copies public and [SerializeField] fields (not readonly or delegates) as Unity serializes them:
+    // arrays, lists, structs and [Serializable] classes element by element; references into the copy point at the copy.
     internal static class Serialized
     {
-        private static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
+        private static readonly Dictionary<Type, FieldInfo[]> fields = new();
 
         private static FieldInfo[] Fields(Type t)
         {
             if (fields.TryGetValue(t, out var f)) return f;
             var list = new List<FieldInfo>();
             for (Type k = t; k != null && k != typeof(Object) && k != typeof(object) && k != typeof(ValueType); k = k.BaseType)
-                foreach (var fi in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (var fi in k.GetFields(Engine.Declared))
                 {
                     if (fi.IsInitOnly || fi.IsNotSerialized || typeof(Delegate).IsAssignableFrom(fi.FieldType)) continue;
                     if (fi.IsPublic || fi.IsDefined(typeof(SerializeField), false)) list.Add(fi);
@@ -554,19 +446,11 @@ namespace Stubs
                 foreach (var e in (IList)v) n.Add(Value(e, map, depth + 1));
                 return n;
             }
-            if (t.IsValueType)
-            {
-                object copy = v;
-                foreach (var fi in Fields(t)) if (!fi.FieldType.IsPrimitive) fi.SetValue(copy, Value(fi.GetValue(v), map, depth + 1));
-                return copy;
-            }
-            if (t.IsSerializable)
-            {
-                object n = Activator.CreateInstance(t, true);
-                foreach (var fi in Fields(t)) fi.SetValue(n, Value(fi.GetValue(v), map, depth + 1));
-                return n;
-            }
-            return v;
+            if (!t.IsValueType && !t.IsSerializable) return v;
+            // A struct is already a fresh box here, so it is updated in place.
+            object copy = t.IsValueType ? v : Activator.CreateInstance(t, true);
+            foreach (var fi in Fields(t)) fi.SetValue(copy, Value(fi.GetValue(v), map, depth + 1));
+            return copy;
         }
     }
 }

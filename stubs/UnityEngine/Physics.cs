@@ -1,64 +1,31 @@
-// Stand-in for Unity's physics queries: colliders, rigidbodies and ray, sphere and capsule queries over the scene's enabled colliders.
+// Stand-in for Unity's physics queries: colliders, rigidbodies and ray, sphere and capsule queries over the scene's active colliders.
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum ForceMode { Impulse }
 
     public struct RaycastHit
     {
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public class Rigidbody : Component
     {
-        public float mass = 1f, drag, angularDrag = 0.05f;
-        public Vector3 velocity, angularVelocity;
-        public bool isKinematic, useGravity = true, detectCollisions = true;
-        public CollisionDetectionMode collisionDetectionMode;
-        public RigidbodyInterpolation interpolation;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Impulse: velocity += f / Mathf.Max(mass, 1e-4f); break;
-                case ForceMode.VelocityChange: velocity += f; break;
-                case ForceMode.Acceleration: velocity += f * Time.fixedDeltaTime; break;
-                default: velocity += f / Mathf.Max(mass, 1e-4f) * Time.fixedDeltaTime; break;
-            }
-        }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public float mass = 1f;
+        public Vector3 velocity;
+        public bool isKinematic, useGravity = true;
+        public void AddForce(Vector3 f, ForceMode mode) => velocity += f / Mathf.Max(mass, 1e-4f);
     }
 
     // Each collider is a convex volume: queries use its closest point to a position.
     public abstract class Collider : Component
     {
-        [SerializeField] private bool colliderEnabled = true;
-        public bool enabled { get => colliderEnabled; set => colliderEnabled = value; }
         public bool isTrigger;
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-        public Bounds bounds
-        {
-            get
-            {
-                var b = new Bounds(transform.TransformPoint(LocalBox().center), Vector3.zero);
-                Bounds l = LocalBox();
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(transform.TransformPoint(l.center + Vector3.Scale(l.extents, new Vector3(i % 2 * 2 - 1, i / 2 % 2 * 2 - 1, i / 4 * 2 - 1))));
-                return b;
-            }
-        }
         internal abstract Bounds LocalBox();
         // The point of the volume nearest to p (p itself when inside).
         public virtual Vector3 ClosestPoint(Vector3 p)
@@ -106,7 +73,6 @@ namespace UnityEngine
             Vector3 n = back - ClosestPoint(back);
             return n.sqrMagnitude > 1e-10f ? n.normalized : -dir;
         }
-        public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Cast(ray.origin, ray.direction, maxDistance, 0f, out hit);
     }
 
     public class BoxCollider : Collider
@@ -119,7 +85,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
         internal override Bounds LocalBox() => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
     }
 
@@ -168,15 +133,14 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~4;
         public const int AllLayers = ~0;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers = true;
-        internal static readonly List<Collider> all = new List<Collider>();
+        internal static readonly List<Collider> all = new();
 
         private static IEnumerable<Collider> Live(int mask, QueryTriggerInteraction q)
         {
             all.RemoveAll(c => c.destroyed);
-            bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            bool triggers = q != QueryTriggerInteraction.Ignore; // UseGlobal hits triggers, as queriesHitTriggers is on
             foreach (var c in all.ToArray())
-                if (c.enabled && (mask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger) && c.gameObject.inScene && c.gameObject.activeInHierarchy)
+                if ((mask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger) && c.gameObject.inScene && c.gameObject.activeInHierarchy)
                     yield return c;
         }
 
@@ -191,10 +155,6 @@ namespace UnityEngine
                 if (c.Cast(origin, direction, maxDistance, 0f, out var h) && h.distance < best) { best = h.distance; hitInfo = h; }
             return best < float.MaxValue;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(origin, direction, out _, maxDistance, layerMask, q);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Live(layerMask, q).Where(c => c.Distance(position) <= radius).ToArray();
@@ -211,15 +171,6 @@ namespace UnityEngine
             foreach (var c in Live(layerMask, q))
                 if (c.Cast(origin, direction, maxDistance, radius, out var h)) hits.Add(h);
             return hits.ToArray();
-        }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            hitInfo = default;
-            var all = SphereCastAll(origin, radius, direction, maxDistance, layerMask, q);
-            if (all.Length == 0) return false;
-            hitInfo = all.OrderBy(h => h.distance).First();
-            return true;
         }
     }
 }
