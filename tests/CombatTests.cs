@@ -22,8 +22,9 @@ namespace PepsimanSurvivor.Tests
             // One punch (10.4x) on the titan 4 m ahead.
             Assert.Equal(2100f - Armored(10.4f), Monster(o, 0, "Stone Titan").Health, 2);
             string[] hits = Played(o, "hold skill1").Where(s => s.StartsWith("punch") || s == "kickhit").ToArray();
-            Assert.Equal(new[] { "punchlight", "punchlight", "punchlight", "punchmedium", "punchmedium", "punchheavy",
-                "punchmedium", "punchmedium", "punchmedium", "punchmedium", "kickhit", "punchlight" }, hits.Take(12));
+            // Held, each step is cut when the next may start (70 % in): the two-hit flurries of steps 3 and 5 land once.
+            Assert.Equal(new[] { "punchlight", "punchlight", "punchlight", "punchmedium", "punchheavy", "punchmedium",
+                "punchmedium", "punchmedium", "kickhit", "punchlight" }, hits.Take(10));
         }
 
         [Fact]

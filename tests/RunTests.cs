@@ -7,8 +7,12 @@ namespace PepsimanSurvivor.Tests
     // Jobs 3, 4 and 15: character select, the body in the run, death.
     public class RunTests
     {
-        static string[] Played(string o, string after) =>
-            Regex.Matches(o.Substring(o.IndexOf(after)), @"play Play_Pepsi_(\w+) ").Select(m => m.Groups[1].Value).ToArray();
+        static string[] Played(string o, string after, string until = null)
+        {
+            o = o.Substring(o.IndexOf(after));
+            if (until != null) o = o.Substring(0, o.IndexOf(until));
+            return Regex.Matches(o, @"play Play_Pepsi_(\w+) ").Select(m => m.Groups[1].Value).ToArray();
+        }
 
         [Fact]
         public void CharacterSelectListsHimShowsTheLoadoutAndShouts()
@@ -23,8 +27,8 @@ namespace PepsimanSurvivor.Tests
             Assert.Equal(15, Regex.Matches(o, @"\[\d+\] [^—\n]* \(icon 64x64\)\r?$", RegexOptions.Multiline).Count);
             Assert.Equal(new[] { "PEPSI MAX", "INVERT", "T-1000", "GOLDEN EXPERIENCE" },
                 Regex.Matches(o, @"\[1\d\] (.*)  \(ultimate mode\) \(icon").Select(m => m.Groups[1].Value));
-            Assert.Equal(new[] { "selected" }, Played(o, "survivor Pepsiman").TakeWhile(s => s == "selected"));
-            Assert.Equal(new[] { "selected", "screech", "explosionshake" }, Played(o, "skin 11").Take(3));
+            Assert.Equal(new[] { "selected" }, Played(o, "survivor Pepsiman", "> skin 11"));
+            Assert.Equal(new[] { "selected", "screech", "explosionshake" }, Played(o, "skin 11", "> skin 3"));
             Assert.Equal(new[] { "selected" }, Played(o, "skin 3"));
         }
 

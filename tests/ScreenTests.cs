@@ -23,12 +23,13 @@ namespace PepsimanSurvivor.Tests
         public void HudShowsTheFrameAndABarAsWideAsTheMeter()
         {
             using var game = new Game();
-            // One punch: meter 4 of 100, a bar 67 x 4 x 0.04 = 10.7 px wide from x 174.9.
+            // The first punch hits the titan and the lemurian behind it: 4 x 2 x 1.1 (combo bonus) = 8.8 of 100, a bar
+            // 67 x 4 x 0.088 = 23.6 px wide from x 174.9.
             var img = Shot(game, new string[0], "wait 0.2");
             Assert.Equal((1920, 1080), (img.Width, img.Height));
             Assert.Equal(White, img.At(128, 911));
-            Assert.Equal(Bar, img.At(180, 919));
-            Assert.Equal(Stripe, img.At(190, 919));
+            Assert.Equal(Bar, img.At(196, 919));
+            Assert.Equal(Stripe, img.At(200, 919));
             Assert.Equal(Black, img.At(300, 911));
         }
 

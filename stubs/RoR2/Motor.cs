@@ -14,7 +14,7 @@ namespace RoR2
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 15 };
     }
 
-    // Moves the body in FixedUpdate (the pivot is at the feet):
+    // Moves the body in FixedUpdate (the pivot is at the feet) by the velocity as the states left it, then:
     // - walking: the horizontal velocity approaches moveDirection × body.moveSpeed at body.acceleration on the ground,
     //   × airControl in the air;
     // - gravity: Physics.gravity.y while airborne, falling no faster than maxFallSpeed;
@@ -70,13 +70,6 @@ namespace RoR2
             bool wasGrounded = isGrounded;
             bool forced = Motor.MustUnground();
 
-            // walking
-            Vector3 move = moveDirection; move.y = 0f;
-            if (move.sqrMagnitude > 1f) move.Normalize();
-            float accel = wasGrounded ? b.acceleration : b.acceleration * airControl;
-            Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), move * b.moveSpeed, accel * dt);
-            velocity.x = flat.x; velocity.z = flat.z;
-
             // leaving the ground
             bool onGround = wasGrounded && !forced && velocity.y <= 0f;
             if (onGround) velocity.y = 0f;
@@ -98,6 +91,13 @@ namespace RoR2
             }
             transform.position = next;
             Motor.grounded = landed;
+
+            // walking: the move above used the velocity the states set this step; it approaches the walk for the next
+            Vector3 move = moveDirection; move.y = 0f;
+            if (move.sqrMagnitude > 1f) move.Normalize();
+            float accel = wasGrounded ? b.acceleration : b.acceleration * airControl;
+            Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), move * b.moveSpeed, accel * dt);
+            velocity.x = flat.x; velocity.z = flat.z;
             if (!landed) return;
             float impact = -velocity.y;
             velocity.y = 0f;
