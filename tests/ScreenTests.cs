@@ -31,6 +31,12 @@ namespace PepsimanSurvivor.Tests
             Assert.Equal(Bar, img.At(196, 919));
             Assert.Equal(Stripe, img.At(200, 919));
             Assert.Equal(Black, img.At(300, 911));
+
+            // A call gains at most 10: at 100 a hit the same punch makes a bar 26.8 px wide.
+            using var big = new Game();
+            img = Shot(big, new[] { "Gameplay", "Super meter per hit", "100" }, "wait 0.2");
+            Assert.Equal(Bar, img.At(200, 919));
+            Assert.Equal(Stripe, img.At(203, 919));
         }
 
         [Fact]
