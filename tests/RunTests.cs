@@ -37,7 +37,7 @@ namespace PepsimanSurvivor.Tests
         {
             using var game = new Game();
             string o = game.Play(new string[0], "status", "move 0 1", "wait 0.5", "status", "hold sprint", "wait 0.5", "status",
-                "release", "move 0 0", "wait 0.5", "hold jump", "wait 0.1", "release", "wait 0.2", "status", "wait 0.7", "status", "wait 1", "status");
+                "release", "move 0 0", "wait 0.5", "hold jump", "wait 0.1", "release", "wait 0.2", "status", "wait 0.7", "status", "wait 0.5", "status");
             Body p = Body.Pepsiman(o, 0);
             Assert.Equal((160f, 2f), (p.Health, p.Stats["jumps"]));
             Assert.Equal(17.797f, p.Stats["moveSpeed"], 3);
@@ -54,6 +54,7 @@ namespace PepsimanSurvivor.Tests
             Assert.False(Body.Pepsiman(o, 3).Grounded);
             Assert.Equal("Base_FallingIdle", Body.Pepsiman(o, 4).Animation);
             Assert.True(Body.Pepsiman(o, 5).Grounded);
+            Assert.Equal("Base_FallingToLanding", Body.Pepsiman(o, 5).Animation);
             Assert.Equal(new[] { "jump", "land" }, Played(o, "hold jump"));
         }
 
