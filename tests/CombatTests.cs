@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace PepsimanSurvivor.Tests
@@ -8,8 +7,6 @@ namespace PepsimanSurvivor.Tests
     // by `spawn`. His damage stat is 13; golems and titans have 20 armor (damage x 100/120).
     public class CombatTests
     {
-        static string[] Played(string o, string after) =>
-            Regex.Matches(o.Substring(o.IndexOf(after)), @"play Play_Pepsi_(\w+) ").Select(m => m.Groups[1].Value).ToArray();
         static float Armored(float coefficient) => 13f * coefficient * 100f / 120f;
         // The last spawned monster of that name in the n-th status.
         static Body Monster(string o, int status, string name) => Body.Find(o, status, name).Last();
@@ -21,7 +18,7 @@ namespace PepsimanSurvivor.Tests
             string o = game.Play(new string[0], "spawn Titan 0 0 4", "hold skill1", "wait 0.2", "status", "wait 4.5", "release");
             // One punch (10.4x) on the titan 4 m ahead.
             Assert.Equal(2100f - Armored(10.4f), Monster(o, 0, "Stone Titan").Health, 2);
-            string[] hits = Played(o, "hold skill1").Where(s => s.StartsWith("punch") || s == "kickhit").ToArray();
+            string[] hits = Game.Played(o, "hold skill1").Where(s => s.StartsWith("punch") || s == "kickhit").ToArray();
             // Held, each step is cut when the next may start (70 % in): the two-hit flurries of steps 3 and 5 land once.
             Assert.Equal(new[] { "punchlight", "punchlight", "punchlight", "punchmedium", "punchheavy", "punchmedium",
                 "punchmedium", "punchmedium", "kickhit", "punchlight" }, hits.Take(10));
@@ -99,7 +96,7 @@ namespace PepsimanSurvivor.Tests
             Body titan = Monster(o, 0, "Stone Titan");
             Assert.True(titan.Position[1] > 10f);
             Assert.Equal(2100f - Armored(24f), titan.Health, 1);
-            Assert.Contains("throwshake", Played(o, "hold skill4"));
+            Assert.Contains("throwshake", Game.Played(o, "hold skill4"));
         }
 
         [Fact]
@@ -133,14 +130,14 @@ namespace PepsimanSurvivor.Tests
             using var game = new Game().Set("Gameplay", "Super meter per hit", "100");
             string o = game.Play(new string[0], "spawn Titan 0 0 4", "hold skill1", "wait 3", "release", "wait 0.5",
                 "spawn Lemurian 10 0 0", "hold skill1 skill2", "wait 0.1", "status", "wait 2.3", "status");
-            Assert.Equal(new[] { "supermeter", "demonlaugh" }, Played(o, "hold skill1").Where(s => s == "supermeter" || s == "demonlaugh"));
+            Assert.Equal(new[] { "supermeter", "demonlaugh" }, Game.Played(o, "hold skill1").Where(s => s == "supermeter" || s == "demonlaugh"));
             Body p = Body.Pepsiman(o, 0);
             Assert.Equal("Weapon=SuperLaser", p.States.Split(' ')[1]);
             Assert.Contains("Super Laser froze 2 enemies", o);
             Assert.StartsWith("Body=FrozenState", Monster(o, 0, "Lemurian").States);
             Assert.StartsWith("Slow80", Body.Find(o, 0, "Stone Titan").First().Buffs);
             Assert.Equal(new[] { "supercombo", "lazercharge", "superlazer", "lazerfire" },
-                Played(o, "hold skill1 skill2").Where(s => s.Contains("laz") || s == "supercombo"));
+                Game.Played(o, "hold skill1 skill2").Where(s => s.Contains("laz") || s == "supercombo"));
             Assert.True(Monster(o, 1, "Stone Titan").Dead);
             Assert.True(Body.Pepsiman(o, 1).Position[2] < -1f);
         }
@@ -156,7 +153,7 @@ namespace PepsimanSurvivor.Tests
             Assert.Equal(2.5f + 7f, p.Stats["regen"], 3);
             Assert.Equal(21.5f * 1.15f, p.Stats["jumpPower"], 2);
             Assert.Equal(6f, p.Stats["jumps"]);
-            Assert.Contains("supermeter", Played(o, "wait 12"));
+            Assert.Contains("supermeter", Game.Played(o, "wait 12"));
             Assert.Contains("PEPSI MAX died: map wiped", o);
             var after = Body.Statuses(o)[1];
             Assert.All(after.Where(b => b.Name != "Pepsiman" && b.Name != "Stone Titan"), b => Assert.True(b.Dead));

@@ -56,6 +56,14 @@ namespace PepsimanSurvivor.Tests
         public string Play(string[] lobby, params string[] run) =>
             Run(new[] { "host 0", "survivor Pepsiman" }.Concat(lobby).Append("launch").Concat(run).ToArray());
 
+        // The Play_Pepsi_<name> events played after the line `after` (and before `until`), in order.
+        public static string[] Played(string output, string after, string until = null)
+        {
+            string o = output.Substring(output.IndexOf(after));
+            if (until != null) o = o.Substring(0, o.IndexOf(until));
+            return Regex.Matches(o, @"play Play_Pepsi_(\w+) ").Select(m => m.Groups[1].Value).ToArray();
+        }
+
         public void Dispose() { try { Directory.Delete(Root, true); } catch (IOException) { } }
     }
 

@@ -7,13 +7,6 @@ namespace PepsimanSurvivor.Tests
     // Jobs 3, 4 and 15: character select, the body in the run, death.
     public class RunTests
     {
-        static string[] Played(string o, string after, string until = null)
-        {
-            o = o.Substring(o.IndexOf(after));
-            if (until != null) o = o.Substring(0, o.IndexOf(until));
-            return Regex.Matches(o, @"play Play_Pepsi_(\w+) ").Select(m => m.Groups[1].Value).ToArray();
-        }
-
         [Fact]
         public void CharacterSelectListsHimShowsTheLoadoutAndShouts()
         {
@@ -27,9 +20,9 @@ namespace PepsimanSurvivor.Tests
             Assert.Equal(15, Regex.Matches(o, @"\[\d+\] [^—\n]* \(icon 64x64\)\r?$", RegexOptions.Multiline).Count);
             Assert.Equal(new[] { "PEPSI MAX", "INVERT", "T-1000", "GOLDEN EXPERIENCE" },
                 Regex.Matches(o, @"\[1\d\] (.*)  \(ultimate mode\) \(icon").Select(m => m.Groups[1].Value));
-            Assert.Equal(new[] { "selected" }, Played(o, "survivor Pepsiman", "> skin 11"));
-            Assert.Equal(new[] { "selected", "screech", "explosionshake" }, Played(o, "skin 11", "> skin 3"));
-            Assert.Equal(new[] { "selected" }, Played(o, "skin 3"));
+            Assert.Equal(new[] { "selected" }, Game.Played(o, "survivor Pepsiman", "> skin 11"));
+            Assert.Equal(new[] { "selected", "screech", "explosionshake" }, Game.Played(o, "skin 11", "> skin 3"));
+            Assert.Equal(new[] { "selected" }, Game.Played(o, "skin 3"));
         }
 
         [Fact]
@@ -55,7 +48,7 @@ namespace PepsimanSurvivor.Tests
             Assert.Equal("Base_FallingIdle", Body.Pepsiman(o, 4).Animation);
             Assert.True(Body.Pepsiman(o, 5).Grounded);
             Assert.Equal("Base_FallingToLanding", Body.Pepsiman(o, 5).Animation);
-            Assert.Equal(new[] { "jump", "land" }, Played(o, "hold jump"));
+            Assert.Equal(new[] { "jump", "land" }, Game.Played(o, "hold jump"));
         }
 
         [Fact]
@@ -68,7 +61,7 @@ namespace PepsimanSurvivor.Tests
             Assert.True(dead.Dead);
             Assert.Equal("Body=PepsiDeath Weapon=Idle", dead.States);
             Assert.Equal("Base_FlyingBackDeath", dead.Animation);
-            Assert.Equal(new[] { "voicedeath" }, Played(o, "hit 100000"));
+            Assert.Equal(new[] { "voicedeath" }, Game.Played(o, "hit 100000"));
             Assert.Single(Body.Find(o, 1, "Pepsiman"));
             Assert.Empty(Body.Find(o, 2, "Pepsiman"));
         }

@@ -185,7 +185,7 @@ namespace RoR2
             Need(args, 2, "move <x> <z>");
             var run = TheRun();
             run.moveInput = Vector3.ClampMagnitude(new Vector3(Num(args[0], "x"), 0f, Num(args[1], "z")), 1f);
-            Say("Move: " + Run.Vec(run.moveInput));
+            Say("Move: " + run.moveInput);
         }
 
         void Aim(string[] args)
@@ -195,7 +195,7 @@ namespace RoR2
             var d = new Vector3(Num(args[0], "x"), Num(args[1], "y"), Num(args[2], "z"));
             if (d.sqrMagnitude < 1e-8f) throw new CommandError("aim: the direction must not be zero");
             run.aimInput = d.normalized;
-            Say("Aim: " + Run.Vec(d.normalized));
+            Say("Aim: " + d.normalized);
         }
 
         void Wait(string[] args)

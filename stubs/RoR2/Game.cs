@@ -242,7 +242,7 @@ namespace RoR2
             body.skinIndex = skin;
             body.RecalculateStats();
             NetworkServer.Spawn(go);
-            GameLog.Info($"spawned {go.name} for {user.userName} at {Vec(go.transform.position)} (skin {skin})");
+            GameLog.Info($"spawned {go.name} for {user.userName} at {go.transform.position} (skin {skin})");
             return body;
         }
 
@@ -259,7 +259,7 @@ namespace RoR2
             var body = go.GetComponent<CharacterBody>();
             body.RecalculateStats();
             NetworkServer.Spawn(go);
-            GameLog.Info($"spawned {go.name} (team Monster) at {Vec(position)}");
+            GameLog.Info($"spawned {go.name} (team Monster) at {position}");
             return body;
         }
 
@@ -283,7 +283,6 @@ namespace RoR2
             }
         }
 
-        internal static string Vec(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", v.x, v.y, v.z);
     }
 }
 
