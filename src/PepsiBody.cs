@@ -1,8 +1,8 @@
+using EntityStates;
 using KinematicCharacterController;
 using R2API;
 using RoR2;
 using RoR2BepInExPack.GameAssetPathsBetter;
-using EntityStates;
 using System.Linq;
 using UnityEngine;
 

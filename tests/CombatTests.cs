@@ -28,7 +28,9 @@ namespace PepsimanSurvivor.Tests
         public void VendingSlamHitsBigAheadAndStuns()
         {
             using var game = new Game();
-            string o = game.Play(new string[0], "spawn Golem 0 0 9", "hold skill2", "move 0 1", "wait 0.3", "status", "wait 0.3", "status");
+            // A primary press 0.2 s in does not cut off the blast.
+            string o = game.Play(new string[0], "spawn Golem 0 0 9", "hold skill2", "move 0 1", "wait 0.2", "hold skill1", "wait 0.1",
+                "status", "wait 0.3", "status");
             // Rooted: he walks at 30 % of his speed during the slam.
             Assert.InRange(Body.Pepsiman(o, 0).Position[2], 0.5f, 2f);
             Body golem = Monster(o, 1, "Stone Golem");
@@ -40,8 +42,9 @@ namespace PepsimanSurvivor.Tests
         public void PuddleHitsWhatStandsInItForTenSeconds()
         {
             using var game = new Game();
-            string o = game.Play(new[] { "loadout secondary 1" }, "spawn Titan 0 0 3.5", "hold skill2", "wait 0.2", "release",
-                "wait 1", "status", "wait 10", "status", "wait 2", "status");
+            // A primary press 0.2 s in does not cut off the pour.
+            string o = game.Play(new[] { "loadout secondary 1" }, "spawn Titan 0 0 3.5", "hold skill2", "wait 0.2", "hold skill1",
+                "wait 0.05", "release", "wait 1", "status", "wait 10", "status", "wait 2", "status");
             Body first = Monster(o, 0, "Stone Titan"), later = Monster(o, 1, "Stone Titan");
             float pulse = Armored(4f);
             // Each pulse launches it; back in the puddle it is hit again, until the puddle is gone.

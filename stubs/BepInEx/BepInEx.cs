@@ -92,23 +92,15 @@ namespace BepInEx.Bootstrap
 
             ManagerObject = new UnityEngine.GameObject("BepInEx_Manager");
             UnityEngine.Object.DontDestroyOnLoad(ManagerObject);
-            var present = new HashSet<string>(BuiltIn);
-            var unprocessed = new HashSet<string>(pending.Select(p => p.Metadata.GUID));
-            while (pending.Count > 0)
+            foreach (var next in pending)
             {
-                // Dependencies among the found plugins load first; a cycle falls back to file order.
-                var next = pending.FirstOrDefault(p => !p.Dependencies.Any(unprocessed.Contains)) ?? pending[0];
-                pending.Remove(next);
-                unprocessed.Remove(next.Metadata.GUID);
-                if (Plugins.ContainsKey(next.Metadata.GUID)) { log.LogWarning($"Skipping [{next}] because a plugin with GUID {next.Metadata.GUID} is already loaded"); continue; }
-                var missing = next.Dependencies.Where(g => !present.Contains(g)).ToArray();
+                var missing = next.Dependencies.Except(BuiltIn).ToArray();
                 if (missing.Length > 0) { log.LogError($"Could not load [{next}] because it has missing dependencies: {string.Join(", ", missing)}"); continue; }
                 log.LogInfo($"Loading [{next}]");
                 BaseUnityPlugin.Loading = next;
                 ManagerObject.AddComponent(next.Type);
                 BaseUnityPlugin.Loading = null;
                 Plugins[next.Metadata.GUID] = next;
-                present.Add(next.Metadata.GUID);
             }
             log.LogMessage("Chainloader startup complete");
         }

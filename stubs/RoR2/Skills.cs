@@ -84,7 +84,6 @@ namespace RoR2
     public partial class GenericSkill : MonoBehaviour
     {
         public SkillFamily _skillFamily;
-        public string skillName;
         // The chosen variant (-1: the first); serialized so a prefab's choice reaches its instances.
         [SerializeField] int variantIndex = -1;
 

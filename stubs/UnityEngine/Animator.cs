@@ -17,6 +17,8 @@ namespace UnityEngine
     {
         private readonly AnimationClip[] clips;
         public RuntimeAnimatorController(params AnimationClip[] clips) { this.clips = clips; }
+        // The float parameter that multiplies the states' speed.
+        internal string speedParameter;
         public AnimationClip[] animationClips => (AnimationClip[])clips.Clone();
         internal AnimationClip Clip(int hash) => clips.FirstOrDefault(c => Animator.StringToHash(c.name) == hash);
     }
@@ -58,7 +60,7 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
-        private float StateSpeed => floats.TryGetValue("ActionSpeed", out var a) ? a : 1f;
+        private float StateSpeed => floats.TryGetValue(controller?.speedParameter ?? "", out var a) ? a : 1f;
         public bool HasState(int layer, int stateID) => controller?.Clip(stateID) != null;
 
         private AnimationClip Find(string stateName)
@@ -72,7 +74,7 @@ namespace UnityEngine
         private void Set(AnimationClip c, float t) { current = c; time = t; next = null; fadeLeft = 0f; }
 
         // The new state is the next one for the fade, then becomes current; a fade under way is cut to its target.
-        // The offset is in seconds of the state playing at its speed ("ActionSpeed"): 0.25 s at x2 is 0.5 s into the clip.
+        // The offset is in seconds of the state playing at its speed parameter: 0.25 s at x2 is 0.5 s into the clip.
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer, float fixedTimeOffset = 0f)
         {
             AnimationClip c = Find(stateName);
@@ -86,7 +88,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => current != null ? new AnimatorStateInfo(current, time) : default;
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => next != null ? new AnimatorStateInfo(next, nextTime) : default;
 
-        // States advance by deltaTime x speed x the "ActionSpeed" parameter (1 when unset); a fade by deltaTime x speed.
+        // States advance by deltaTime x speed x the controller's speed parameter (1 when unset); a fade by deltaTime x speed.
         private void Update()
         {
             if (controller == null) return;

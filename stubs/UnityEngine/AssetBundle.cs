@@ -95,14 +95,15 @@ namespace UnityEngine
                     case "active": active = k.value == "true"; break;
                     case "child": Object(k, g.transform); break;
                     case "animator":
-                        // Inside: controller <name>, clip <name> <length in seconds> (one per clip).
+                        // Inside: controller <name>, speedparameter <float parameter>, clip <name> <length in seconds> (one per clip).
                         var clips = k.kids.Where(c => c.key == "clip").Select(c =>
                         {
                             int sp = c.value.LastIndexOf(' ');
                             return new AnimationClip(c.value.Substring(0, sp), F(c.value.Substring(sp + 1)));
                         }).ToArray();
                         string controller = k.kids.LastOrDefault(c => c.key == "controller")?.value ?? g.name + "Controller";
-                        g.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(clips) { name = controller };
+                        string speed = k.kids.LastOrDefault(c => c.key == "speedparameter")?.value;
+                        g.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(clips) { name = controller, speedParameter = speed };
                         break;
                     // The mesh is always the cube; renderers take `material <a material of this bundle>` lines.
                     case "meshfilter": g.AddComponent<MeshFilter>().sharedMesh = Cube(); break;

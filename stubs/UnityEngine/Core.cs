@@ -72,7 +72,7 @@ namespace UnityEngine
 
     public sealed class GameObject : Object
     {
-        internal readonly List<Component> components = new();
+        internal readonly List<Component> components = new List<Component>();
         internal bool prefab, dontDestroy;
         [SerializeField] private bool active = true;
         public int layer;
@@ -149,7 +149,7 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new();
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal bool done;
     }
@@ -196,11 +196,11 @@ namespace Stubs
         public static bool BuildingAssets;
         public static event Action BeforeGUI, AfterGUI;
 
-        internal static readonly List<GameObject> objects = new();
-        internal static readonly List<Behaviour> behaviours = new();
-        private static readonly List<Coroutine> coroutines = new();
-        internal static readonly List<(Object o, float at)> doomed = new();
-        private static readonly Dictionary<(Type, string), MethodInfo> messages = new();
+        internal static readonly List<GameObject> objects = new List<GameObject>();
+        internal static readonly List<Behaviour> behaviours = new List<Behaviour>();
+        private static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        internal static readonly List<(Object o, float at)> doomed = new List<(Object o, float at)>();
+        private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
 
         private static MethodInfo Message(Type t, string name)
@@ -281,7 +281,7 @@ namespace Stubs
             BuildingAssets = true;
             try
             {
-                GameObject g = CloneTree(original, new());
+                GameObject g = CloneTree(original, new Dictionary<Object, Object>());
                 g.transform.localPosition = original.transform.position;
                 g.transform.localRotation = original.transform.rotation;
                 return g;
@@ -400,7 +400,7 @@ namespace Stubs
     // arrays, lists, structs and [Serializable] classes element by element; references into the copy point at the copy.
     internal static class Serialized
     {
-        private static readonly Dictionary<Type, FieldInfo[]> fields = new();
+        private static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
 
         private static FieldInfo[] Fields(Type t)
         {

@@ -37,7 +37,6 @@ namespace UnityEngine.Networking
 
     public sealed class NetworkIdentity : MonoBehaviour
     {
-        public bool localPlayerAuthority;
         // Not serialized: a copy gets its own id when spawned.
         public NetworkInstanceId netId { get; internal set; }
     }
@@ -48,14 +47,13 @@ namespace UnityEngine.Networking
     {
         private readonly List<byte> buf = new List<byte>();
         public void Write(byte v) => buf.Add(v);
-        public byte[] ToArray() => buf.ToArray();
     }
 
+    // No network: nothing reaches a reader, so its buffer is empty.
     public class NetworkReader
     {
-        private readonly byte[] buf;
+        private readonly byte[] buf = new byte[0];
         private int pos;
-        public NetworkReader(byte[] buffer) { buf = buffer; }
         public byte ReadByte() => buf[pos++];
     }
 }

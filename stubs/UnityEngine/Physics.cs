@@ -133,7 +133,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~4;
         public const int AllLayers = ~0;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        internal static readonly List<Collider> all = new();
+        internal static readonly List<Collider> all = new List<Collider>();
 
         private static IEnumerable<Collider> Live(int mask, QueryTriggerInteraction q)
         {

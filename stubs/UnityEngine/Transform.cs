@@ -9,7 +9,7 @@ namespace UnityEngine
     public class Transform : Component, IEnumerable
     {
         private Transform parentT;
-        private readonly List<Transform> children = new();
+        private readonly List<Transform> children = new List<Transform>();
         private Vector3 lp, ls = Vector3.one;
         private Quaternion lr = Quaternion.identity;
 
