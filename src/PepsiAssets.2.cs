@@ -43,17 +43,17 @@ namespace PepsimanSurvivor
             {
                 GameObject go = bundle.LoadAsset<GameObject>("PepsiVfx_" + id);
                 if (go == null) { Log.Warning("vfx missing: " + id); continue; }
-                // Each lifetime is computed once at load and kept with the prefab, so spawning
-                // does not walk the particle tree.
+                // Each lifetime is computed once at load and kept with the prefab, so spawning at
+                // the prefab's own delays does not walk the particle tree.
                 effects[id] = (go, Life(go));
             }
             Log.Info($"vfx: {effects.Count} GAPH effects");
         }
 
-        private static float Life(GameObject go)
+        private static float Life(GameObject go, float delayScale = 1f)
         {
             // longest emitter in the tree, shifted late by the delay markers
-            // baked into child names, capped at 8 seconds
+            // baked into child names (times the delay scale), capped at 8 seconds
             float life = 1f;
             foreach (ParticleSystem ps in go.GetComponentsInChildren<ParticleSystem>(true))
             {
@@ -63,7 +63,7 @@ namespace PepsimanSurvivor
                 float speed = Mathf.Max(0.05f, m.simulationSpeed);
                 // Example: duration 1, delay 0.5, lifetime 2 at speed 0.5, under a parent marked
                 // |delay=1, gives 1 + 3.5/0.5 = 8s.
-                float own = Delay(ps.transform) + (m.duration + m.startDelay.constantMax + m.startLifetime.constantMax) / speed;
+                float own = Delay(ps.transform) * delayScale + (m.duration + m.startDelay.constantMax + m.startLifetime.constantMax) / speed;
                 life = Mathf.Max(life, own);
             }
             return Mathf.Min(life, 8f);
@@ -96,7 +96,7 @@ namespace PepsimanSurvivor
             // Offset is kept so the effect stays where it was spawned relative to the followed
             // transform.
             owner.offset = follow ? pos - follow.position : Vector3.zero;
-            owner.Setup(life > 0f ? life : fx.life, delayScale);
+            owner.Setup(life > 0f ? life : delayScale > 1f ? Life(fx.go, delayScale) : fx.life, delayScale);
             return go;
         }
 

@@ -207,6 +207,7 @@ namespace PepsimanSurvivor
         MeshRenderer outer, core;
         MaterialPropertyBlock block;
         float born, stopAt = -1f;
+        readonly List<Mesh> meshes = new List<Mesh>();
 
         /// <summary>
         /// Falls back from the finger bone to the aim origin and then to the object's own position,
@@ -242,6 +243,8 @@ namespace PepsimanSurvivor
                     20, false, d => Mathf.Clamp01(d / (0.5f * s)) * Mathf.Clamp01((range - d) / (range * 0.15f))),
                 core).GetComponent<MeshRenderer>();
             self.block = new MaterialPropertyBlock();
+            // The tubes are built for this beam alone, so OnDestroy frees their meshes.
+            foreach (var f in root.GetComponentsInChildren<MeshFilter>()) self.meshes.Add(f.sharedMesh);
             return self;
         }
 
@@ -267,6 +270,11 @@ namespace PepsimanSurvivor
             // Destroyed once the 0.25 s fade has finished.
             if (stopAt >= 0f && fade <= 0f) Destroy(gameObject);
         }
+
+        void OnDestroy()
+        {
+            foreach (var m in meshes) Destroy(m);
+        }
     }
 
     // A vertical column with three twisting ribbons around it, spawned once per dew pillar
@@ -280,6 +288,7 @@ namespace PepsimanSurvivor
         MeshRenderer columnRenderer;
         MaterialPropertyBlock block;
         float born, radius;
+        readonly List<Mesh> meshes = new List<Mesh>();
 
         internal static void Spawn(Vector3 pos, float radius)
         {
@@ -308,6 +317,8 @@ namespace PepsimanSurvivor
                 self.ribbonRenderers[i] = PepsiFx.MeshObject("Ribbon" + i, self.ribbons,
                     Helix(i * 120f, 160f), ribbonMat).GetComponent<MeshRenderer>();
             }
+            // The column and ribbons are built for this pillar alone, so OnDestroy frees their meshes.
+            foreach (var f in o.GetComponentsInChildren<MeshFilter>()) self.meshes.Add(f.sharedMesh);
             // The extra 0.1 s lets Update run its last fade frames before the object is destroyed.
             Object.Destroy(o, Life + 0.1f);
         }
@@ -365,6 +376,11 @@ namespace PepsimanSurvivor
             // changed for the ribbons.
             block.SetFloat("_Alpha", 0.95f * rA);
             foreach (var r in ribbonRenderers) r.SetPropertyBlock(block);
+        }
+
+        void OnDestroy()
+        {
+            foreach (var m in meshes) Destroy(m);
         }
     }
 

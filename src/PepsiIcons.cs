@@ -15,8 +15,8 @@ namespace PepsimanSurvivor
             {
                 // The 2x2 size is only a placeholder; LoadImage resizes the texture to the image.
                 var tex = new Texture2D(2, 2, TextureFormat.RGBA32, true);
-                // Files that fail to decode are skipped.
-                if (!tex.LoadImage(File.ReadAllBytes(path))) continue;
+                // Files that fail to decode are skipped, their texture freed.
+                if (!tex.LoadImage(File.ReadAllBytes(path))) { Object.Destroy(tex); continue; }
                 tex.wrapMode = TextureWrapMode.Clamp;
                 // The id is whatever comes after the prefix, so "PepsimanIcon_x.png" gives "x". If
                 // two files map to the same id, the later one wins.

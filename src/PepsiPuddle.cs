@@ -89,6 +89,9 @@ namespace PepsimanSurvivor
             GameObject col = new GameObject("Platform") { layer = LayerIndex.world.intVal };
             col.transform.SetParent(transform, false);
             col.AddComponent<MeshCollider>().sharedMesh = Prism(outline, Thickness * 0.5f, -Thickness * 0.5f);
+            // The meshes are built for this puddle alone, so OnDestroy frees them.
+            foreach (MeshFilter f in visual.GetComponentsInChildren<MeshFilter>()) meshes.Add(f.sharedMesh);
+            meshes.Add(col.GetComponent<MeshCollider>().sharedMesh);
 
             // Starts almost flat in x and z; FixedUpdate grows it to full size.
             transform.localScale = new Vector3(0.01f, 1f, 0.01f);
@@ -169,6 +172,11 @@ namespace PepsimanSurvivor
             return m;
         }
 
+        private void OnDestroy()
+        {
+            foreach (Mesh m in meshes) Destroy(m);
+        }
+
         // --- Damage ---------------------------------------------------------------
         private void FixedUpdate()
         {
@@ -221,5 +229,6 @@ namespace PepsimanSurvivor
         private TeamIndex team;
         private float age, nextPulse;
         private Transform visual;
+        private readonly List<Mesh> meshes = new List<Mesh>();
     }
 }

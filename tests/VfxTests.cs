@@ -6,8 +6,9 @@ using Xunit;
 namespace PepsimanSurvivor.Tests
 {
     // Job 19's rules, in this process on the stand-in engine: a bundle effect's life comes from its particle systems
-    // and the |delay= markers above them (at most 8 s); delayed children switch on at their marker times the
-    // delay scale; an unreadable marker switches on at once; the instance is destroyed 1.5 s after its life.
+    // and the |delay= markers above them (at most 8 s), counted at the spawn's delay scale when that is above one;
+    // delayed children switch on at their marker times the delay scale; an unreadable marker switches on at once; the
+    // instance is destroyed 1.5 s after its life.
     public class VfxTests
     {
         const string Bundle = @"UnityStandInBundle 1
@@ -46,7 +47,7 @@ gameobject PepsiVfx_Warp
             File.WriteAllText(Path.Combine(dir, "pepsimanvfx"), Bundle);
             Call("Init", dir);
 
-            // Life: max((1 + 0.5) / 1, 0.5 + 0.25 + (1 + 1) / 0.8) = 3.25 s.
+            // Life at delay scale 2: max((1 + 0.5) / 1, (0.5 + 0.25) * 2 + (1 + 1) / 0.8) = 4 s.
             GameObject slam = Spawn("Slam", 2f, 2f), warp = Spawn("Warp", 1f, 1f);
             Assert.Equal(Vector3.one * 2f, slam.transform.localScale);
             Stubs.Engine.Tick();
@@ -57,12 +58,12 @@ gameobject PepsiVfx_Warp
             Assert.False(On(slam, "Late|delay=0.5"));
             Stubs.Engine.Run(0.5f);
             Assert.True(On(slam, "Late|delay=0.5"));
-            Stubs.Engine.Run(3.7f);
+            Stubs.Engine.Run(4.45f);
             Assert.True(slam != null);
             Stubs.Engine.Run(0.06f);
             Assert.True(slam == null);
             // 31 s of particles are capped at 8 s.
-            Stubs.Engine.Run(4.64f);
+            Stubs.Engine.Run(3.89f);
             Assert.True(warp != null);
             Stubs.Engine.Run(0.1f);
             Assert.True(warp == null);
