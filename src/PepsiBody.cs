@@ -323,6 +323,6 @@ namespace PepsimanSurvivor
         /// <summary>
         /// Skins at index 11 and up count as ultimate.
         /// </summary>
-        internal static bool IsUltimate(CharacterBody b) => IsPepsiman(b) && b.skinIndex >= 11;
+        internal static bool IsUltimate(CharacterBody b) => IsPepsiman(b) && b.skinIndex >= PepsiAssets.FirstUltimate;
     }
 }

@@ -40,7 +40,7 @@ namespace PepsimanSurvivor
 
             ProjectileImpactExplosion impacter = Projectile.GetComponent<ProjectileImpactExplosion>();
             // With the pillar effect the blast is left out: the column does its own damage.
-            bool pillar = PepsiVfx.Has("DewPillar");
+            bool pillar = PepsiVfx.Has(PepsiVfx.DewPillar);
             if (impacter != null)
             {
                 // With the pillar the grenade's blast deals nothing and the column component does
@@ -54,7 +54,7 @@ namespace PepsimanSurvivor
                 impacter.lifetime = 5f;
                 impacter.timerAfterImpact = false;
                 impacter.impactEffect = pillar
-                    ? PepsiVfxTrigger.Make("PepsiDewImpact", "DewPillar")
+                    ? PepsiVfxTrigger.Make("PepsiDewImpact", PepsiVfx.DewPillar)
                     : (PepsiFx.DewExplosionEffect ?? impacter.impactEffect);
                 impacter.falloffModel = BlastAttack.FalloffModel.None;
             }

@@ -44,7 +44,7 @@ namespace PepsimanSurvivor
         internal static void Slam(Vector3 pos, float radius, Vector3 forward)
         {
             // where the bundle effect isn't loaded, keep the vanilla impact so the hit is never invisible
-            if (PepsiVfx.Spawn("Slam", pos, Util.QuaternionSafeLookRotation(forward), radius / 6.5f, 0f, null, 1f) == null)
+            if (PepsiVfx.Spawn(PepsiVfx.Slam, pos, Util.QuaternionSafeLookRotation(forward), radius / 6.5f, 0f, null, 1f) == null)
                 Spawn(slam, pos, radius, false);
         }
 
@@ -53,7 +53,7 @@ namespace PepsimanSurvivor
             // The blink effect is raised one scaled unit so it sits around the body rather than at
             // the feet.
             Spawn(warp, pos + Vector3.up * S, 1.5f * S, false);
-            PepsiVfx.Spawn("Warp", pos, Quaternion.identity, 0.8f * S, 0f, null, 1f);
+            PepsiVfx.Spawn(PepsiVfx.Warp, pos, Quaternion.identity, 0.8f * S, 0f, null, 1f);
         }
 
         internal static void CounterFlash(Vector3 pos)
@@ -65,19 +65,19 @@ namespace PepsimanSurvivor
         internal static void Rising(CharacterBody b, Vector3 forward)
         {
             if (b == null) return;
-            PepsiVfx.Spawn("Rising", b.footPosition, Util.QuaternionSafeLookRotation(forward), 0.8f * S, 0f, b.transform, 1f);
+            PepsiVfx.Spawn(PepsiVfx.Rising, b.footPosition, Util.QuaternionSafeLookRotation(forward), 0.8f * S, 0f, b.transform, 1f);
         }
 
         // the bundle's black hole and explosion when loaded,
         // robot-ball composite as the vanilla-only look
         internal static void NukeVisual(Vector3 pos)
         {
-            if (PepsiVfx.Has("BlackHole"))
+            if (PepsiVfx.Has(PepsiVfx.BlackHole))
             {
-                PepsiVfx.Spawn("BlackHole", pos, Quaternion.identity, 2f, 1.6f, null, 1f);
+                PepsiVfx.Spawn(PepsiVfx.BlackHole, pos, Quaternion.identity, 2f, 1.6f, null, 1f);
                 // The explosion is delayed 1.2 s so it lands after the black hole has been
                 // building up.
-                PepsiVfx.SpawnLater(1.2f, "HugeExplosion", pos, Quaternion.identity, 2.5f, 0f);
+                PepsiVfx.SpawnLater(1.2f, PepsiVfx.HugeExplosion, pos, Quaternion.identity, 2.5f, 0f);
             }
             else
                 for (int i = 0; i < 3; i++)
@@ -98,7 +98,7 @@ namespace PepsimanSurvivor
 
         internal static void DewPillar(Vector3 pos)
         {
-            var mist = PepsiVfx.Spawn("DewPillar", pos, Quaternion.identity, 1.3f * PepsiConfig.SA, 1.2f, null, 0.25f);
+            var mist = PepsiVfx.Spawn(PepsiVfx.DewPillar, pos, Quaternion.identity, 1.3f * PepsiConfig.SA, 1.2f, null, 0.25f);
             // The mist is cut at 1.7 s, which matches the column's lifetime.
             if (mist) Object.Destroy(mist, 1.7f);
             // The column is sized to 55% of the dew radius.
