@@ -34,11 +34,11 @@ namespace PepsimanSurvivor
         protected Vector3 lockFwd;
         internal PepsiAnimator driver;
 
-        readonly System.Collections.Generic.List<System.ValueTuple<float, System.Action>> events
-            = new System.Collections.Generic.List<System.ValueTuple<float, System.Action>>();
+        readonly System.Collections.Generic.List<(float, System.Action)> events
+            = new System.Collections.Generic.List<(float, System.Action)>();
         protected void At(float clipSeconds, System.Action a)
         {
-            events.Add(new System.ValueTuple<float, System.Action>(clipSeconds, a));
+            events.Add((clipSeconds, a));
         }
 
         public override void OnEnter()

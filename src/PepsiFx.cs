@@ -231,17 +231,16 @@ namespace PepsimanSurvivor
             // An exponent of 2.4 packs rings near the hand. With 34 rings and range 100, ring 1 is
             // about 0.02 from the hand while the last gap is about 7.
             for (int i = 0; i < rings; i++) dist[i] = range * Mathf.Pow((float)i / (rings - 1), 2.4f);
-            var core = PepsiAssets.FlowBeam;
             self.outer = PepsiFx.MeshObject("Outer", root.transform,
                 PepsiFx.Tube(dist,
                     d => Mathf.Min(0.2f * s + d * 0.12f, 6f * s),
                     28, false, d => Mathf.Clamp01(d / (0.5f * s)) * Mathf.Clamp01((range - d) / (range * 0.15f))),
-                core).GetComponent<MeshRenderer>();
+                PepsiAssets.FlowBeam).GetComponent<MeshRenderer>();
             self.core = PepsiFx.MeshObject("Core", root.transform,
                 PepsiFx.Tube(dist,
                     d => Mathf.Min(0.2f * s + d * 0.12f, 6f * s) * 0.5f,
                     20, false, d => Mathf.Clamp01(d / (0.5f * s)) * Mathf.Clamp01((range - d) / (range * 0.15f))),
-                core).GetComponent<MeshRenderer>();
+                PepsiAssets.FlowBeam).GetComponent<MeshRenderer>();
             self.block = new MaterialPropertyBlock();
             // The tubes are built for this beam alone, so OnDestroy frees their meshes.
             foreach (var f in root.GetComponentsInChildren<MeshFilter>()) self.meshes.Add(f.sharedMesh);

@@ -32,8 +32,7 @@ namespace PepsimanSurvivor
         /// </summary>
         internal static PepsiMeter Of(CharacterBody b)
         {
-            PepsiMeter m;
-            return b != null && all.TryGetValue(b, out m) ? m : null;
+            return b != null && all.TryGetValue(b, out PepsiMeter m) ? m : null;
         }
 
         void Start()
@@ -165,7 +164,7 @@ namespace PepsimanSurvivor
                     // Other enemies take ten times their full combined health, which ignores armor
                     // and block, so they die outright.
                     d.damage = b.healthComponent.fullCombinedHealth * 10f;
-                    d.damageType = d.damageType | DamageType.BypassBlock;
+                    d.damageType |= DamageType.BypassBlock;
                 }
                 b.healthComponent.TakeDamage(d);
             }

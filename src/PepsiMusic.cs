@@ -24,8 +24,7 @@ namespace PepsimanSurvivor
             // no theme is posted.
             RoR2.RoR2Application.onLoad += delegate
             {
-                uint id;
-                AKRESULT r = AkSoundEngine.LoadBank(path, out id);
+                AKRESULT r = AkSoundEngine.LoadBank(path, out uint id);
                 // Success, or the bank was already loaded.
                 Loaded = r == AKRESULT.AK_Success || r == AKRESULT.AK_BankAlreadyLoaded;
                 Log.Info(Loaded ? "Loaded PepsimanMusic" : "Could not load PepsimanMusic.bnk: " + r);

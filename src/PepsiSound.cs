@@ -25,8 +25,7 @@ namespace PepsimanSurvivor
             // initializes.
             RoR2Application.onLoad += () =>
             {
-                uint id;
-                AKRESULT result = AkSoundEngine.LoadBank(bankPath, out id);
+                AKRESULT result = AkSoundEngine.LoadBank(bankPath, out uint id);
                 // A bank that is already loaded counts as a success.
                 if (result == AKRESULT.AK_Success || result == AKRESULT.AK_BankAlreadyLoaded)
                 {
