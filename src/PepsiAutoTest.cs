@@ -53,46 +53,46 @@ namespace PepsimanSurvivor
             while (PreGameController.instance == null || NetworkUser.readOnlyLocalPlayersList.Count == 0)
                 yield return new WaitForSecondsRealtime(0.5f);
             yield return new WaitForSecondsRealtime(2.0f);
-            var pepsi = BodyCatalog.FindBodyIndex(PepsiBody.BodyPrefab);
-            NetworkUser.readOnlyLocalPlayersList[0].CallCmdSetBodyPreference(pepsi);
-            Log.Info("[autotest] lobby, body preference set: " + pepsi);
+            var bodyIndex = BodyCatalog.FindBodyIndex(PepsiBody.BodyPrefab);
+            NetworkUser.readOnlyLocalPlayersList[0].CallCmdSetBodyPreference(bodyIndex);
+            Log.Info("[autotest] lobby, body preference set: " + bodyIndex);
             yield return new WaitForSecondsRealtime(4.0f);
             Shot("lobby");
 
             PreGameController.instance.StartLaunch();
-            CharacterBody pepsi_ = null;
+            CharacterBody pepsi = null;
             // The body only appears after the run scene loads and the player spawns, so poll the
             // first local user until it has one.
-            while (pepsi_ == null)
+            while (pepsi == null)
             {
                 var lu = LocalUserManager.GetFirstLocalUser();
-                pepsi_ = lu?.cachedBody;
+                pepsi = lu?.cachedBody;
                 yield return new WaitForSecondsRealtime(0.5f);
             }
-            Log.Info($"[autotest] in run: {pepsi_.name} skin {pepsi_.skinIndex}");
+            Log.Info($"[autotest] in run: {pepsi.name} skin {pepsi.skinIndex}");
             yield return new WaitForSecondsRealtime(4.0f);
 
             // get him out of the pod and let the mesh stand still
-            if (pepsi_.currentVehicle != null)
+            if (pepsi.currentVehicle != null)
             {
-                pepsi_.currentVehicle.EjectPassenger(pepsi_.gameObject);
+                pepsi.currentVehicle.EjectPassenger(pepsi.gameObject);
                 Log.Info("[autotest] ejected from the pod");
             }
             // The god mode set below keeps the move tests from being cut short by damage.
             yield return new WaitForSecondsRealtime(6.0f);
-            if (pepsi_.healthComponent)
-                pepsi_.healthComponent.godMode = true;
+            if (pepsi.healthComponent)
+                pepsi.healthComponent.godMode = true;
             Shot("idle");
 
             // hold one attack and press it again as it ends, so the chain has to follow
-            var weapon = EntityStateMachine.FindByCustomName(pepsi_.gameObject, "Weapon");
+            var weapon = EntityStateMachine.FindByCustomName(pepsi.gameObject, "Weapon");
             // The loop and the combo-shot timing below are both measured against this end time in
             // game time.
             float until = Time.time + 4.0f;
             int shotsDone = 0;
             while (Time.time < until)
             {
-                pepsi_.skillLocator.primary.ExecuteIfReady();
+                pepsi.skillLocator.primary.ExecuteIfReady();
                 // until - 4.0 is the loop start, so shots fall at 0.7, 1.4, 2.1 and 2.8 s in, with
                 // at most four of them.
                 if (Time.time > until - 4.0f + 0.7f * (shotsDone + 1) && shotsDone < 4)
@@ -102,7 +102,7 @@ namespace PepsimanSurvivor
             yield return new WaitForSecondsRealtime(1.0f);
 
             Log.Info("[autotest] dew via skill");
-            pepsi_.skillLocator.special.ExecuteIfReady();
+            pepsi.skillLocator.special.ExecuteIfReady();
             yield return new WaitForSecondsRealtime(0.15f);
             Shot("dew_skill");
             yield return new WaitForSecondsRealtime(2.5f);
@@ -137,15 +137,15 @@ namespace PepsimanSurvivor
             }
 
             // the throw from the air: launch him and let it happen where he is
-            pepsi_.characterMotor.Motor.ForceUnground();
-            pepsi_.characterMotor.velocity = Vector3.up * 25f;
+            pepsi.characterMotor.Motor.ForceUnground();
+            pepsi.characterMotor.velocity = Vector3.up * 25f;
             // Lets him rise before the throw so the puddle starts in the air.
             yield return new WaitForSecondsRealtime(0.45f);
             weapon.SetInterruptState(new PepsiPuddleThrow(), InterruptPriority.Death);
             yield return new WaitForSecondsRealtime(1.2f);
             Shot("puddle_air");
             yield return new WaitForSecondsRealtime(1.5f);
-            Log.Info($"[autotest] after sky puddle: grounded={pepsi_.characterMotor.isGrounded} y={pepsi_.footPosition.y:F1}");
+            Log.Info($"[autotest] after sky puddle: grounded={pepsi.characterMotor.isGrounded} y={pepsi.footPosition.y:F1}");
             yield return new WaitForSecondsRealtime(1.5f);
 
             // counter path: break him, then let a monster hit him
@@ -158,7 +158,7 @@ namespace PepsimanSurvivor
             if (foe != null)
             {
                 // A proc coefficient of zero keeps item procs out of this hit.
-                pepsi_.healthComponent.TakeDamage(new DamageInfo { attacker = foe.gameObject, damage = 10f, position = pepsi_.corePosition, procCoefficient = 0f });
+                pepsi.healthComponent.TakeDamage(new DamageInfo { attacker = foe.gameObject, damage = 10f, position = pepsi.corePosition, procCoefficient = 0f });
                 yield return new WaitForSecondsRealtime(0.4f);
                 Shot("obliterate");
             }
@@ -170,18 +170,18 @@ namespace PepsimanSurvivor
             // Skipped when the projectile or its impact effect is absent.
             if (det != null)
             {
-                var dir1 = pepsi_.inputBank ? pepsi_.inputBank.aimDirection : pepsi_.transform.forward;
+                var dir1 = pepsi.inputBank ? pepsi.inputBank.aimDirection : pepsi.transform.forward;
                 // Flattened so the effect lands 8 m ahead along the ground instead of up or down
                 // the aim line.
                 dir1.y = 0; dir1.Normalize();
-                EffectManager.SpawnEffect(det, new EffectData { origin = pepsi_.footPosition + dir1 * 8f, scale = 1f }, transmit: true);
+                EffectManager.SpawnEffect(det, new EffectData { origin = pepsi.footPosition + dir1 * 8f, scale = 1f }, transmit: true);
                 yield return new WaitForSecondsRealtime(0.5f);
                 Shot("dewimpact");
                 yield return new WaitForSecondsRealtime(2.0f);
             }
 
             // aura at half and full
-            var meter = PepsiMeter.Of(pepsi_);
+            var meter = PepsiMeter.Of(pepsi);
             if (meter != null)
             {
                 // Reset to zero first so the aura goes through its change to half instead of
@@ -195,7 +195,7 @@ namespace PepsimanSurvivor
             yield return new WaitForSecondsRealtime(2.0f);
 
             // nuke
-            PepsiFx.NukeVisual(pepsi_.corePosition + pepsi_.transform.forward * 10f);
+            PepsiFx.NukeVisual(pepsi.corePosition + pepsi.transform.forward * 10f);
             yield return new WaitForSecondsRealtime(0.7f);
             Shot("nuke_blackhole");
             yield return new WaitForSecondsRealtime(1.3f);
@@ -203,7 +203,7 @@ namespace PepsimanSurvivor
             yield return new WaitForSecondsRealtime(4.0f);
 
             // through some of the skins
-            var msc = pepsi_.modelLocator.modelTransform.GetComponent<ModelSkinController>();
+            var msc = pepsi.modelLocator.modelTransform.GetComponent<ModelSkinController>();
             // Indices into the skin array built by PepsiBody.Skins, which has 15 entries.
             foreach (int s in new[] { 1, 6, 11, 14 }) // coke, fanta, pepsi max, golden experience
             {

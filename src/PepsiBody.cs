@@ -35,10 +35,10 @@ namespace PepsimanSurvivor
         /// </summary>
         internal static bool Initialize()
         {
-            var toad = PepsiAssets.Load<GameObject>(RoR2_Base_Commando.CommandoBody_prefab);
-            if (toad == null) { Log.Error("CommandoBody missing"); return false; }
+            var commando = PepsiAssets.Load<GameObject>(RoR2_Base_Commando.CommandoBody_prefab);
+            if (commando == null) { Log.Error("CommandoBody missing"); return false; }
             // Registered as a networked prefab, which a player body needs.
-            BodyPrefab = PrefabAPI.InstantiateClone(toad, "PepsimanBody", true);
+            BodyPrefab = PrefabAPI.InstantiateClone(commando, "PepsimanBody", true);
 
             var body = BodyPrefab.GetComponent<CharacterBody>();
             var model = BodyPrefab.GetComponent<ModelLocator>();

@@ -6,9 +6,9 @@ namespace PepsimanSurvivor
     /// a shout on selection and skin change, and a screech and explosion for the heavy skins.</summary>
     internal sealed class PepsiLobbyAnim : MonoBehaviour
     {
-        private Animator a;
+        private Animator animator;
         private float next;
-        private int i;
+        private int boredIndex;
         private Renderer main;
         private Material lastMat;
         private float shoutAt = -1f, screechAt = -1f, boomAt = -1f;
@@ -18,14 +18,14 @@ namespace PepsimanSurvivor
 
         private void OnEnable()
         {
-            a = GetComponent<Animator>();
+            animator = GetComponent<Animator>();
             main = GetComponentInChildren<SkinnedMeshRenderer>(true);
             lastMat = null;
             // Delayed so the shout plays once the character is shown on the select screen.
             shoutAt = Time.time + 0.15f;
-            if (a == null) return;
-            a.SetFloat("ActionSpeed", 1f);
-            a.Play(Gestures[Random.Range(0, Gestures.Length)], 0, 0f);
+            if (animator == null) return;
+            animator.SetFloat("ActionSpeed", 1f);
+            animator.Play(Gestures[Random.Range(0, Gestures.Length)], 0, 0f);
             // The first gesture is given 3.5 s before the bored idles begin.
             next = Time.time + 3.5f;
         }
@@ -59,12 +59,12 @@ namespace PepsimanSurvivor
             }
             if (screechAt > 0f && Time.time >= screechAt) { screechAt = -1f; Shout("screech"); }
             if (boomAt > 0f && Time.time >= boomAt) { boomAt = -1f; Shout("explosionshake"); }
-            if (a == null || Time.time < next) return;
+            if (animator == null || Time.time < next) return;
             // Cycles through the bored clips in order and wraps around.
-            string clip = Bored[i++ % Bored.Length];
-            a.CrossFadeInFixedTime(clip, 0.3f, 0);
+            string clip = Bored[boredIndex++ % Bored.Length];
+            animator.CrossFadeInFixedTime(clip, 0.3f, 0);
             float len = 4f;
-            foreach (AnimationClip c in a.runtimeAnimatorController.animationClips)
+            foreach (AnimationClip c in animator.runtimeAnimatorController.animationClips)
                 if (c.name == clip) len = c.length;
             // Waits the clip's length but at least 3 s; 4 s is used when the clip is not found.
             next = Time.time + Mathf.Max(3f, len);
