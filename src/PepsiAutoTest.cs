@@ -170,11 +170,11 @@ namespace PepsimanSurvivor
             // Skipped when the projectile or its impact effect is absent.
             if (det != null)
             {
-                var dir1 = pepsi.inputBank ? pepsi.inputBank.aimDirection : pepsi.transform.forward;
+                var forward = pepsi.inputBank ? pepsi.inputBank.aimDirection : pepsi.transform.forward;
                 // Flattened so the effect lands 8 m ahead along the ground instead of up or down
                 // the aim line.
-                dir1.y = 0; dir1.Normalize();
-                EffectManager.SpawnEffect(det, new EffectData { origin = pepsi.footPosition + dir1 * 8f, scale = 1f }, transmit: true);
+                forward.y = 0; forward.Normalize();
+                EffectManager.SpawnEffect(det, new EffectData { origin = pepsi.footPosition + forward * 8f, scale = 1f }, transmit: true);
                 yield return new WaitForSecondsRealtime(0.5f);
                 Shot("dewimpact");
                 yield return new WaitForSecondsRealtime(2.0f);

@@ -59,22 +59,22 @@ namespace PepsimanSurvivor
 
         protected override void Events()
         {
-            var hits = Steps[step];
-            foreach (float h in hits.hits)
+            var current = Steps[step];
+            foreach (float h in current.hits)
             {
                 At(h, () =>
                 {
-                    bool heavy = hits.heavy;
+                    bool heavy = current.heavy;
                     // This step is detected by its clip name. Renaming the clip would remove its
                     // upward launch.
-                    bool launch = hits.clip == "Express_Uppercut";
+                    bool launch = current.clip == "Express_Uppercut";
                     float coeff = PepsiConfig.Dmg(heavy ? 5f : 2.6f, 4f);
                     Vector3 fwd = Forward;
                     Vector3 force = fwd * (heavy ? 2500f : 600f) + Vector3.up * (heavy ? 900f : (launch ? 1800f : 0f));
                     int hit = Blast(Body + fwd * (heavy ? 1.4f : 1.6f) * S, (heavy ? 2.4f : 2.1f) * S, coeff, force,
                         DamageTypeCombo.GenericPrimary);
                     if (hit > 0)
-                        PepsiSound.Play(heavy ? "kickhit" : (launch ? "punchheavy" : (hits.hits.Length > 1 ? "punchmedium" : "punchlight")), gameObject);
+                        PepsiSound.Play(heavy ? "kickhit" : (launch ? "punchheavy" : (current.hits.Length > 1 ? "punchmedium" : "punchlight")), gameObject);
                     // Airborne hits keep upward velocity at 4 or more, so air combos don't sink.
                     if (isAuthority && characterMotor && !characterMotor.isGrounded)
                         characterMotor.velocity.y = Mathf.Max(characterMotor.velocity.y, 4f);
